@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace Datas
+{
+	[Serializable]
+	public class Achivements : OsData
+	{
+
+	}
+}
