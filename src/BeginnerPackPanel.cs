@@ -1,6 +1,5 @@
 using UnityEngine;
 using Datas;
-using DG.Tweening;
 
 public class BeginnerPackPanel : MonoBehaviour {
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Datas;
 using System.Collections.Generic;
-using DG.Tweening;
 
 /// <summary>
 /// Bottom menu. Tabs open backBoard; frontBoard holds the selection lists, settings and hero book;

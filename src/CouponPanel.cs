@@ -1,5 +1,4 @@
 using Datas;
-using SA.Analytics.Google;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -22,6 +22,11 @@ public class GameManager : Singleton<GameManager>
 
     public static string GetServerUrl()
     {
+        // An address set in buildInfo.json wins over the ones written here.
+        if(!string.IsNullOrEmpty(Instance.buildInfo.serverUrl))
+        {
+            return Instance.buildInfo.serverUrl;
+        }
         if(isDebug)
         {
             return ServerBetaUrl;

@@ -303,7 +303,7 @@ public class HeroSprite : CreatureSprite
                 return;
             }
 
-            if(targetStructureSeat.seatState == StructureSeat.SeatState.Empty)
+            if(targetStructureSeat.seatState == StructureSeat.SeatState.Idle)
             {
                 // The seat position is taken into the parent's local space because targetX is
                 // compared against local x.
@@ -1236,7 +1236,7 @@ public class HeroSprite : CreatureSprite
                 transform.position = new Vector3(transform.position.x, transform.position.y, 3f);
             }
             // An emptied seat is left empty instead of being moved to Idle.
-            if(targetStructureSeat.seatState != StructureSeat.SeatState.Empty)
+            if(targetStructureSeat.seatState != StructureSeat.SeatState.Idle)
             {
                 targetStructureSeat.SetSeatState(StructureSeat.SeatState.Idle);
             }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
-using UIMessageBoxManager;
 
 /// <summary>
 /// Ice pet that roams its floor, turns toward the nearest unfrozen hero and stops to cast a freeze

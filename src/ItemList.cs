@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using MaterialUI;
 
 public class ItemList : MonoBehaviour {
 

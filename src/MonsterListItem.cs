@@ -67,14 +67,14 @@ public class MonsterListItem : ListItem
 	public override void TouchedDetailButton()
 	{
 		MonsterBase monsterBase = (MonsterBase)key;
-		SceneSingleton<BottomPanel>.Instance.ShowCharacterInfoPanel(new Monster(monsterBase.monsterId, 0));
+		SceneSingleton<BottomPanel>.Instance.ShowCharacterInfoPanel(new Monster(monsterBase.monsterId, 0, 0f));
 		base.TouchedDetailButton();
 	}
 
 	public override void TouchedConfirmButton()
 	{
 		MonsterBase monsterBase = (MonsterBase)key;
-		monsterBase.LevelUp();
+		monsterBase.LevelUp(1);
 		base.TouchedConfirmButton();
 	}
 
@@ -146,13 +146,13 @@ public class MonsterListItem : ListItem
 			SetYellowDescription(monsterBase.name + " LV." + monsterBase.currentLevel, "ATK " + CurrencyConverter.ToExtensionCurrencyString(monsterBase.GetAttack()) +
 																					   " <color=#888888>|</color>" +
 																					   " HP " + CurrencyConverter.ToExtensionCurrencyString(monsterBase.GetHpMax()) +
-																					   (monsterBase.type == MonsterBase.Type.Monster ?
+																					   (monsterBase.type == MonsterBase.Type.Normal ?
 																					   " <color=#888888>|</color>" +
 																					   " 배치 " + monsterCount + "/" + monsterBase.GetBuildLimitCount() : string.Empty),
 				"ATK +" + CurrencyConverter.ToExtensionCurrencyString(monsterBase.GetNextAttackBonus(1)) +
 				" <color=#888888>|</color>" +
 				" HP +" + CurrencyConverter.ToExtensionCurrencyString(monsterBase.GetNextHpBonus(1)) +
-				(monsterBase.type == MonsterBase.Type.Monster ?
+				(monsterBase.type == MonsterBase.Type.Normal ?
 				" <color=#888888>|</color>" +
 				" MAX +" + monsterBase.GetNextLimitBonus(1) : string.Empty));
 			SetActiveDetailButton(true);

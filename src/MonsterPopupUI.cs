@@ -107,7 +107,7 @@ public class MonsterPopupUI : FollowTransformUI
         balloonTitle.text = monster.name;
         // Only ordinary monsters (type None) can be removed by the player; the button is hidden
         // for pets and the Devil.
-        if (monster.type == Datas.MonsterBase.Type.None)
+        if (monster.type == Datas.MonsterBase.Type.Normal)
         {
             buttonTitle.transform.parent.gameObject.SetActive(true);
             buttonTitle.text = "철수";

@@ -64,7 +64,7 @@ public class MonsterSelectionListItem : ListItem
 	public override void TouchedDetailButton()
 	{
 		Datas.MonsterBase monsterBase = (Datas.MonsterBase)key;
-		SceneSingleton<BottomPanel>.Instance.ShowCharacterInfoPanel(new Datas.Monster(monsterBase.monsterId, 0));
+		SceneSingleton<BottomPanel>.Instance.ShowCharacterInfoPanel(new Datas.Monster(monsterBase.monsterId, 0, 0f));
 		base.TouchedDetailButton();
 	}
 }

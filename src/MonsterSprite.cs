@@ -85,7 +85,7 @@ public class MonsterSprite : CreatureSprite
     {
         monster = (Datas.Monster)unit;
         spriteRenderer = bodyTransform.Find("Body").GetComponent<SpriteRenderer>();
-        if (monster.type == Datas.MonsterBase.Type.None)
+        if (monster.type == Datas.MonsterBase.Type.Normal)
         {
             // Only ordinary monsters take their body art from the monster id; other types keep the
             // sprite in their prefab.
@@ -285,7 +285,7 @@ public class MonsterSprite : CreatureSprite
         spriteRenderer.gameObject.SetActive(monster.isPlay());
 
         // Only ordinary monsters grow under MegaMorph; other types keep scale 1.
-        if (monster.IsBuff(BuffBase.Type.MegaMorph) && monster.type == MonsterBase.Type.None)
+        if (monster.IsBuff(BuffBase.Type.MegaMorph) && monster.type == MonsterBase.Type.Normal)
         {
             transform.localScale = Vector3.one * 1.4f;
         }

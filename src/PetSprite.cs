@@ -1,6 +1,5 @@
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
-using UIMessageBoxManager;
 
 /// <summary>
 /// Thief pet that walks its floor and tries to pick a key from each hero it meets; it stops

@@ -45,7 +45,7 @@ public class PremiumPackPanel : MonoBehaviour {
 	}
 
 	public void TouchedBuyButton () {
-		GoogleProductTemplate purchase = PurchaseManager.Instance.GetProduct ("premium");
+		GoogleProductTemplate purchase = PurchaseManager.Instance.GetProduct ("premium", false);
 		if (purchase != null) {
 			PurchaseManager.Instance.Purchase (purchase.SKU);
 		}

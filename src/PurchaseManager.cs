@@ -28,7 +28,7 @@ public class PurchaseManager : Singleton<PurchaseManager>
     void LicenseRequestResult(AN_LicenseRequestResult result)
     {
         Debug.Log("LicenseRequestResult:" + result.ToString());
-        if(result != AN_LicenseRequestResult.RESULT_OK)
+        if(result != AN_LicenseRequestResult.RESULT_LICENSED)
         {
             AndroidGoogleAnalytics.Instance.SendEvent("HackWarning", "Paid", result.ToString());
 

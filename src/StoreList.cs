@@ -89,7 +89,7 @@ public class StoreList : MonoBehaviour {
 	}
 
 	UpgradeListItem AddUpgradeListItem(UpgradeBase upgradeBase) {
-		GoogleProductTemplate product = PurchaseManager.Instance.GetProduct (upgradeBase.keyName);
+		GoogleProductTemplate product = PurchaseManager.Instance.GetProduct (upgradeBase.keyName, false);
 		// Upgrades with no matching store product get no row.
 		if (product == null) {
 			return null;

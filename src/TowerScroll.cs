@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Datas;
 
 /// <summary>
 /// Drags the main camera vertically between GetMinCameraY and GetMaxCameraY. Dragging or flinging

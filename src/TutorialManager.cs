@@ -69,7 +69,7 @@ public class TutorialManager : SceneSingleton<TutorialManager>, IPressedBackKey 
 
     #region Life Cycle
     void Awake() {
-		PrepareInsance ();
+		PrepareInstance ();
 		// Stays hidden until SetLines activates it, so Update does not run with no lines.
 		this.gameObject.SetActive (false);
 	}

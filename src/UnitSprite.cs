@@ -11,6 +11,7 @@ public class UnitSprite : MonoBehaviour
 {
     protected Unit unit;
     protected bool isPooled;
+    protected DataManager dataManager { get { return DataManager.Instance; } }
 
     public bool isInit = false;
 

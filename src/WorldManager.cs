@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Datas;
 using CodeStage.AntiCheat.ObscuredTypes;
-using UnityEngine.SocialPlatforms.GameCenter;
 using UnityEngine.Analytics;
 
 public class WorldManager : SceneSingleton<WorldManager> {
@@ -300,6 +299,7 @@ public class WorldManager : SceneSingleton<WorldManager> {
         }
         else if (keyName == "BuildFloor")
         {
+            CreateNewFloor();
             SceneSingleton<DataManager>.Instance.player.stackedFloorCount++;                        
             UpdateLeaaderBoardStackedFloorCount();
         }

@@ -11,5 +11,6 @@ namespace Datas
 		public string packageName = string.Empty;
 		public long lastUpdateTime = 0;
 		public bool isPaid = false;
+		public string serverUrl = string.Empty;
 	}
 }

@@ -372,7 +372,7 @@ namespace Datas
 
             foreach (Monster monster in buildMonsters)
             {
-                if(monster.buffType == BuffBase.Type.Invalid)
+                if(monster.buffType == BuffBase.Type.None)
                 {
                     continue;
                 }

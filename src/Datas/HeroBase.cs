@@ -1,4 +1,3 @@
-using SimpleCurrencyConverter;
 using System.Collections.Generic;
 using System;
 using UnityEngine;

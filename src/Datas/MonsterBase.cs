@@ -1,5 +1,4 @@
 using JsonFx.Json;
-using SimpleCurrencyConverter;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
