@@ -3,7 +3,6 @@ using JsonFx.Json;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using UnityEngine;
 
 namespace Datas
 {
@@ -17,8 +16,8 @@ namespace Datas
 		public enum ResetBaseType { Merge, AllReplace, Rebirth }
 
 		// The exp from honor h to h+1 is HonorExpSeed × HonorExpGrowth^(h-1).
-		public static readonly double HonorExpSeed = 100;
-		public static readonly double HonorExpGrowth = 1.1;
+		public static readonly double HonorExpSeed = 10;
+		public static readonly double HonorExpGrowth = 1.08;
 		public static readonly float DefaultReputationMax = 100;
 		// A full reputation gauge empties in this many seconds once active.
 		public static readonly float ActiveReputationSeconds = 60;

@@ -1,7 +1,6 @@
 using JsonFx.Json;
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace Datas
 {

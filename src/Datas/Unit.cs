@@ -1,6 +1,5 @@
 using JsonFx.Json;
 using System;
-using UnityEngine;
 
 namespace Datas
 {

@@ -15,7 +15,6 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 
 	public readonly AndroidInventory Inventory = new AndroidInventory();
 	public bool IsInventoryLoaded { get; private set; }
-	int orders;
 
 	public void LoadStore()
 	{
@@ -44,7 +43,7 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 	{
 		var purchase = new GooglePurchaseTemplate
 		{
-			orderId = "GPA.LOCAL-" + (++orders),
+			orderId = "GPA.LOCAL-" + Guid.NewGuid().ToString("N"),
 			packageName = SKU.Substring(0, Math.Max(0, SKU.LastIndexOf('.'))),
 			SKU = SKU,
 			developerPayload = developerPayload,

@@ -3,6 +3,7 @@ using System;
 
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
+	[Serializable]
 	public struct ObscuredInt : IEquatable<ObscuredInt>
 	{
 		readonly int value;
@@ -17,6 +18,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public override string ToString() { return value.ToString(); }
 	}
 
+	[Serializable]
 	public struct ObscuredLong : IEquatable<ObscuredLong>
 	{
 		readonly long value;
@@ -31,6 +33,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public override string ToString() { return value.ToString(); }
 	}
 
+	[Serializable]
 	public struct ObscuredFloat : IEquatable<ObscuredFloat>
 	{
 		readonly float value;
@@ -45,6 +48,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public override string ToString() { return value.ToString(); }
 	}
 
+	[Serializable]
 	public struct ObscuredDouble : IEquatable<ObscuredDouble>
 	{
 		readonly double value;
@@ -59,6 +63,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public override string ToString() { return value.ToString(); }
 	}
 
+	[Serializable]
 	public struct ObscuredBool : IEquatable<ObscuredBool>
 	{
 		readonly bool value;
@@ -72,6 +77,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 	}
 
 	// A class, as in the toolkit: the game assigns null to it.
+	[Serializable]
 	public sealed class ObscuredString : IEquatable<ObscuredString>
 	{
 		readonly string value;

@@ -1,0 +1,78 @@
+// Test helpers: start the game as the player does, on fresh storage, with its own server stand-in or none.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Datas;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class World
+{
+	public static GameServerProcess Server;
+
+	// Fresh engine, storage and (when asked) server; builds the player's scenes and loads CompanyScene.
+	public static void Boot(bool withServer = true)
+	{
+		Server?.Dispose();
+		Server = withServer ? new GameServerProcess() : null;
+		string data = Path.Combine(Path.GetTempPath(), "devil-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(data);
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", data);
+		EngineHost.Reset();
+		UnityPlayer.RegisterScenes(typeof(GameManager).Assembly);
+		EngineHost.LoadScene("CompanyScene");
+		Singleton<GameManager>.Instance.buildInfo.serverUrl = "http://127.0.0.1:" + (withServer ? Server.Port : FreePort()) + "/devil/json/";
+	}
+
+	// Boots and plays until the tower scene is in play.
+	public static void ToTower(bool withServer = true)
+	{
+		Boot(withServer);
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "TowerScene" && Singleton<GameManager>.Instance.isInPlay, 120), "tower not reached");
+	}
+
+	public static Player Player { get { return SceneSingleton<DataManager>.Instance.player; } }
+
+	public static int FreePort()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+}
+
+// The game server's stand-in, run as its own process on a free port with its own state file.
+sealed class GameServerProcess : IDisposable
+{
+	public readonly int Port = World.FreePort();
+	public readonly string StatePath = Path.Combine(Path.GetTempPath(), "devil-tests", Guid.NewGuid().ToString("N") + ".json");
+	readonly Process process;
+
+	public GameServerProcess()
+	{
+		string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GameServer.exe");
+		process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + Port + " --state \"" + StatePath + "\"")
+		{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+		process.OutputDataReceived += (s, e) => { };
+		process.BeginOutputReadLine();
+		process.BeginErrorReadLine();
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => Dispose();
+		for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 20; System.Threading.Thread.Sleep(50))
+		{
+			try { new TcpClient("127.0.0.1", Port).Close(); return; }
+			catch (SocketException) { }
+		}
+	}
+
+	public void Dispose()
+	{
+		if (!process.HasExited) process.Kill();
+		process.WaitForExit();
+	}
+}
