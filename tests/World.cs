@@ -1,9 +1,12 @@
 // Test helpers: start the game as the player does, on fresh storage, with its own server stand-in or none.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using Datas;
 using UnityEngine;
 using Xunit;
@@ -13,6 +16,7 @@ using Xunit;
 static class World
 {
 	public static GameServerProcess Server;
+	static Dictionary<FieldInfo, object> firstEvents;
 
 	// Fresh engine, storage and (when asked) server; builds the player's scenes and loads CompanyScene.
 	public static void Boot(bool withServer = true)
@@ -23,6 +27,7 @@ static class World
 		Directory.CreateDirectory(data);
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", data);
 		EngineHost.Reset();
+		ResetStaticEvents();
 		UnityPlayer.RegisterScenes(typeof(GameManager).Assembly);
 		EngineHost.LoadScene("CompanyScene");
 		Singleton<GameManager>.Instance.buildInfo.serverUrl = "http://127.0.0.1:" + (withServer ? Server.Port : FreePort()) + "/devil/json/";
@@ -33,6 +38,23 @@ static class World
 	{
 		Boot(withServer);
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "TowerScene" && Singleton<GameManager>.Instance.isInPlay, 120), "tower not reached");
+	}
+
+	// Every static delegate field of the game and the stand-ins back to its first value, as in a fresh process.
+	static void ResetStaticEvents()
+	{
+		if (firstEvents == null)
+		{
+			firstEvents = new[] { typeof(GameManager).Assembly, typeof(EngineHost).Assembly }
+				.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters)
+				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				.Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly && !f.IsLiteral)
+				.ToDictionary(f => f, f => f.GetValue(null));
+		}
+		foreach (var field in firstEvents)
+		{
+			field.Key.SetValue(null, field.Value);
+		}
 	}
 
 	public static Player Player { get { return SceneSingleton<DataManager>.Instance.player; } }
@@ -62,6 +84,7 @@ sealed class GameServerProcess : IDisposable
 		process.OutputDataReceived += (s, e) => { };
 		process.BeginOutputReadLine();
 		process.BeginErrorReadLine();
+		AppDomain.CurrentDomain.DomainUnload += (s, e) => Dispose();
 		AppDomain.CurrentDomain.ProcessExit += (s, e) => Dispose();
 		for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 20; System.Threading.Thread.Sleep(50))
 		{

@@ -97,7 +97,8 @@ namespace UnityEngine
             Component c = Find(t);
             if (c == null && depth >= 0 && !t.IsInterface && typeof(Component).IsAssignableFrom(t))
             {
-                Type ct = t.IsAbstract ? Placeholders.Concrete(t).FirstOrDefault() : t;
+                // A prefab named after a subclass carries that subclass (Prefabs/Structure/BuildButton → BuildButtonSprite).
+                Type ct = Placeholders.Concrete(t).FirstOrDefault(x => x.Name == name.Replace("(Clone)", "") + "Sprite") ?? (t.IsAbstract ? Placeholders.Concrete(t).FirstOrDefault() : t);
                 if (ct != null) c = AddComponent(ct);
             }
             return c;
