@@ -190,7 +190,7 @@ public class EconomyTests
 		Assert.Equal(0, UpgradeBase.GetUpgradeBase("OfferWall").currentLevel);
 		IgaworksUnityPluginAOS.OnClosedOfferwallPage();
 		Assert.Equal(1, UpgradeBase.GetUpgradeBase("OfferWall").currentLevel);
-		Assert.True(EngineHost.RunUntil(() => log.Any(l => l.Contains("get_reward.json response")), 20));
+		World.AwaitServer();
 		EngineHost.Step();
 		Assert.Null(EconomyWorld.Box("배달"));
 		Assert.Equal(diamonds, (double)p.diamond);

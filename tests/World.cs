@@ -18,19 +18,35 @@ static class World
 	public static GameServerProcess Server;
 	static Dictionary<FieldInfo, object> firstEvents;
 
+	static int port;
+
 	// Fresh engine, storage and (when asked) server; builds the player's scenes and loads CompanyScene.
 	public static void Boot(bool withServer = true)
 	{
 		Server?.Dispose();
 		Server = withServer ? new GameServerProcess() : null;
+		port = withServer ? Server.Port : FreePort();
 		string data = Path.Combine(Path.GetTempPath(), "devil-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(data);
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", data);
+		Launch();
+	}
+
+	// Starts the game again on the same storage and server, as a second launch would, and plays to the tower.
+	public static void Restart()
+	{
+		Launch();
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "TowerScene" && Singleton<GameManager>.Instance.isInPlay, 120), "tower not reached");
+	}
+
+	static void Launch()
+	{
 		EngineHost.Reset();
 		ResetStaticEvents();
+		typeof(GameManager).GetProperty("isDebug").GetSetMethod(true).Invoke(null, new object[] { false });
 		UnityPlayer.RegisterScenes(typeof(GameManager).Assembly);
 		EngineHost.LoadScene("CompanyScene");
-		Singleton<GameManager>.Instance.buildInfo.serverUrl = "http://127.0.0.1:" + (withServer ? Server.Port : FreePort()) + "/devil/json/";
+		Singleton<GameManager>.Instance.buildInfo.serverUrl = "http://127.0.0.1:" + port + "/devil/json/";
 	}
 
 	// Boots and plays until the tower scene is in play.
@@ -55,6 +71,12 @@ static class World
 		{
 			field.Key.SetValue(null, field.Value);
 		}
+	}
+
+	// Plays until every queued request to the server has been answered.
+	public static void AwaitServer()
+	{
+		Assert.True(EngineHost.RunUntil(() => Singleton<OsHttpManager>.Instance.requestQueue.Count == 0, 30), "server requests pending");
 	}
 
 	public static Player Player { get { return SceneSingleton<DataManager>.Instance.player; } }

@@ -50,7 +50,8 @@ namespace UnityEngine
     public static class Debug
     {
         static bool inCallback;
-        public static bool isDebugBuild { get { return true; } }
+        // A release player, as the game ships; the server can still switch the game to debug (GameManager).
+        public static bool isDebugBuild { get { return false; } }
         public static void Log(object message) { Write(LogType.Log, message + "", ""); }
         public static void LogWarning(object message) { Write(LogType.Warning, message + "", ""); }
         public static void LogError(object message) { Write(LogType.Error, message + "", ""); }
