@@ -293,8 +293,11 @@ public class TowerUiTests
 		Assert.Equal(0d, (double)player.gold);
 		Assert.True(research.IsLevelUpInProgress());
 		Assert.False(row.confirmButton.interactable);
+		Bottom.CloseBackBoard();
+		Bottom.CloseFrontBoard();
 		EngineHost.Run((float)research.GetCustomValue(-1) + 1);
 		Assert.Equal(1, research.currentLevel);
+		TapBuildButton(BuildButton(1), 0.5f);
 		Assert.True(fountain.confirmButton.interactable);
 		Assert.Equal("설치가능\n0/1", fountain.simpleText.text);
 	}

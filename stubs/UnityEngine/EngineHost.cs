@@ -197,15 +197,19 @@ namespace UnityEngine
             }
         }
 
-        static IEnumerable<MonoBehaviour> Live()
+        static List<MonoBehaviour> Live()
         {
-            return objects.ToArray().SelectMany(g => g.comps.ToArray()).OfType<MonoBehaviour>();
+            var live = new List<MonoBehaviour>();
+            foreach (GameObject g in objects.ToArray())
+                foreach (Component c in g.comps)
+                    if (c is MonoBehaviour mb) live.Add(mb);
+            return live;
         }
 
         static void ForEach(string message)
         {
             foreach (MonoBehaviour mb in Live())
-                if (!mb.destroyed && mb.started && mb.enabledFlag && mb.go.activeInHierarchy && Method(mb.GetType(), message, 0) != null)
+                if (mb.started && mb.enabledFlag && !mb.destroyed && Method(mb.GetType(), message, 0) != null && mb.go.activeInHierarchy)
                     Send(mb, message);
         }
 
@@ -218,7 +222,7 @@ namespace UnityEngine
         static void RunStarts()
         {
             foreach (MonoBehaviour mb in Live())
-                if (!mb.destroyed && mb.awoken && !mb.started && mb.enabledFlag && mb.go.activeInHierarchy)
+                if (!mb.started && mb.awoken && mb.enabledFlag && !mb.destroyed && mb.go.activeInHierarchy)
                 {
                     mb.started = true;
                     Send(mb, "Start");

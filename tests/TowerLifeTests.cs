@@ -1,0 +1,488 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Datas;
+using UnityEngine;
+using Xunit;
+
+public class TowerLifeTests
+{
+	static WorldManager Wm { get { return SceneSingleton<WorldManager>.Instance; } }
+
+	static HeroSprite FirstHero()
+	{
+		Assert.True(EngineHost.RunUntil(() => World.Player.GetUnits<Hero>().Count > 0, 10), "no hero came");
+		return (HeroSprite)World.Player.GetUnits<Hero>()[0].sprite;
+	}
+
+	static Collider2D Tagged(Component c, string tag)
+	{
+		c.gameObject.tag = tag;
+		return c.GetComponent<Collider2D>();
+	}
+
+	// The hero walks into the far wall of each floor as the physics would report it.
+	static void Climb(HeroSprite hs, int floor)
+	{
+		for (int i = 0; i < 4 && hs.hero.floor < floor; i++)
+			hs.OnCollisionEnter2D(new Collision2D { gameObject = new GameObject(hs.hero.floor % 2 == 0 ? "RightWall" : "LeftWall") });
+		Assert.Equal(floor, hs.hero.floor);
+	}
+
+	static MonsterSprite Place(string id, int floor, float x, bool built = true)
+	{
+		return UnitSprite.InstantiateSprite<MonsterSprite>("Prefabs/Monster", new Monster(id, floor, x, !built));
+	}
+
+	static StructureSprite Build(string id, int floor, float x)
+	{
+		var s = new Structure(id, floor, x) { remainBuildDelay = 0 };
+		return StructureSprite.InstantiateSprite(s);
+	}
+
+	// The hero in need meets the waiting line, queues, walks to a seat and starts using it as its animation events say.
+	static void Seat(HeroSprite hs, StructureSprite ss, Hero.Desire need)
+	{
+		hs.hero.desires[(int)need] = 0.5f;
+		for (int i = 0; i < 50 && !hs.hasTargetStructure; i++)
+			hs.OnTriggerEnter2D(ss.waitingCollider);
+		Assert.Same(ss.structure, hs.hero.targetStructure);
+		Assert.Equal(Creature.Status.Following, hs.hero.status);
+		Assert.True(EngineHost.RunUntil(() => hs.isWaitingAnimation, 10), "hero never reached a seat");
+		Assert.Equal(Creature.Status.InStructure, hs.hero.status);
+		hs.PrepareSeatEvent();
+		hs.PerformSeatEvent();
+	}
+
+	[Fact]
+	public void Job04_HeroSpawnsClimbsFightsAndDiesForGoldAndHonor()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		HeroSprite hs = FirstHero();
+		Hero hero = hs.hero;
+		Assert.Equal(0, hero.floor);
+		Assert.Equal(Creature.Status.Walk, hero.status);
+		Climb(hs, 1);
+		MonsterSprite ms = Place("1", 1, hero.x + 1);
+		double monsterHp = ms.monster.hp;
+		hs.OnTriggerEnter2D(Tagged(ms, "Monster"));
+		Assert.True(ms.monster.hp < monsterHp);
+		double gold = p.gold, exp = p.honorExp, dieGold = hero.GetDieGoldWithFloor(), dieExp = hero.GetDieExpWithFloor();
+		hero.hp = 0.001;
+		ms.OnTriggerEnter2D(Tagged(hs, "Hero"));
+		EngineHost.Run(1);
+		Assert.Equal(gold + dieGold, p.gold, 6);
+		Assert.Equal(exp + dieExp, p.honorExp, 6);
+		Assert.Equal(1, p.reputation);
+		Assert.Equal(1, p.GetQuestValue(QuestBase.KeyName.HeroDead));
+		hs.FinishedDeadAnimation();
+		EngineHost.Run(1);
+		Assert.DoesNotContain(hero, p.units);
+	}
+
+	[Fact]
+	public void Job04_HeroEscapingTheTopCostsReputationAndHonorAndLetsTheNextOneIn()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		HeroSprite hs = FirstHero();
+		Hero hero = hs.hero;
+		EngineHost.Run(12);
+		Assert.Single(p.GetUnits<Hero>());
+		Climb(hs, 2);
+		hs.OnCollisionEnter2D(new Collision2D { gameObject = new GameObject("RightWall") });
+		Assert.Equal(2, hero.floor);
+		Assert.Equal(Creature.Status.GoToTown, hero.status);
+		p.reputation = 10;
+		p.honorExp = 5;
+		double dieExp = hero.GetDieExp();
+		hs.GoToTownEndEvent();
+		Assert.Equal(7, p.reputation);
+		Assert.Equal(5 - dieExp, p.honorExp, 6);
+		Assert.DoesNotContain(hero, p.units);
+		Assert.True(EngineHost.RunUntil(() => p.GetUnits<Hero>().Count == 1, 10), "no hero after the escape");
+	}
+
+	[Fact]
+	public void HeroRewardIsPaidOnceAndDamageLandsOnlyInPlay()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		HeroSprite hs = FirstHero();
+		Hero hero = hs.hero;
+		Climb(hs, 1);
+		double hp = hero.hp;
+		hero.status = Creature.Status.GoToTown;
+		hs.TakeDamage(5);
+		Assert.Equal(hp, (double)hero.hp);
+		hero.status = Creature.Status.Walk;
+		MonsterSprite building = Place("1", 1, hero.x + 1, false);
+		hs.OnTriggerEnter2D(Tagged(building, "Monster"));
+		building.OnTriggerEnter2D(Tagged(hs, "Hero"));
+		Assert.Equal(building.monster.hpMax, building.monster.hp);
+		Assert.Equal(hp, (double)hero.hp);
+		double dieGold = hero.GetDieGoldWithFloor();
+		hero.hp = 0;
+		hs.TakeDamage(5);
+		Assert.Equal(Creature.Status.Walk, hero.status);
+		hs.SetToDead();
+		hs.SetToDead();
+		hero.status = Creature.Status.Damaged;
+		EngineHost.Run(1);
+		Assert.Equal(dieGold, p.gold, 6);
+		Assert.Equal(1, p.GetQuestValue(QuestBase.KeyName.HeroDead));
+		Assert.Equal(1, p.reputation);
+	}
+
+	[Fact]
+	public void Job05_HeroQueuesUsesAFacilityAndPays()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		HeroSprite hs = FirstHero();
+		Hero hero = hs.hero;
+		Climb(hs, 1);
+		StructureSprite ss = Build("Restaurant", 1, hero.x + 2);
+		Seat(hs, ss, Hero.Desire.Food);
+		Assert.True(EngineHost.RunUntil(() => hs.isWaitingAnimation, 10), "hero never ate");
+		Assert.Equal(5, hero.desires[0]);
+		double gold = p.gold, exp = p.honorExp, price = ss.structure.usagePrice, honor = ss.structure.honorExp;
+		hs.EndSeatEvent();
+		hs.IdleSeatEvent();
+		Assert.Null(hero.targetStructure);
+		Assert.Equal(Creature.Status.Walk, hero.status);
+		EngineHost.Run(0.5f);
+		Assert.Equal(gold + price, p.gold, 6);
+		Assert.Equal(exp + honor, p.honorExp, 6);
+		Assert.Equal(1, p.GetQuestValue(QuestBase.KeyName.HaveFood));
+		Assert.Equal(1, p.reputation);
+		Assert.Equal(price, ss.structure.totalIncome);
+		Assert.Equal(1, ss.structure.totalUse);
+	}
+
+	[Fact]
+	public void PoisonFoodCanKillAndTheDeadHeroPaysOnlyItsDeathReward()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		HeroSprite hs = FirstHero();
+		Climb(hs, 1);
+		StructureSprite ss = Build("PoisonFood", 1, hs.hero.x + 2);
+		Seat(hs, ss, Hero.Desire.Food);
+		double dieGold = hs.hero.GetDieGoldWithFloor();
+		hs.hero.hp = 0.01;
+		Assert.True(EngineHost.RunUntil(() => hs.hero.hp == 0, 2), "poison never hurt");
+		hs.EndSeatEvent();
+		EngineHost.Run(1);
+		Assert.Equal(dieGold, p.gold, 6);
+		Assert.Equal(1, p.GetQuestValue(QuestBase.KeyName.HeroDead));
+		Assert.Equal(0, p.GetQuestValue(QuestBase.KeyName.HaveSpecial));
+		Assert.Equal(0, ss.structure.totalUse);
+	}
+
+	[Fact]
+	public void CanFollowTakesOnlyHeroesBehindTheLastFollowerWithinCapacity()
+	{
+		World.ToTower();
+		StructureSprite ss = Build("Toilet", 1, 0);
+		var first = new Hero { x = 1 };
+		Assert.True(ss.CanFollow(first));
+		ss.AddFollowing(first);
+		Assert.False(ss.CanFollow(new Hero { x = 2 }));
+		Assert.False(ss.CanFollow(new Hero { x = 0, status = Creature.Status.GoToTown }));
+		for (int i = 1; i < 6; i++)
+		{
+			var next = new Hero { x = 1 - i * 0.1f };
+			Assert.True(ss.CanFollow(next));
+			ss.AddFollowing(next);
+		}
+		Assert.False(ss.CanFollow(new Hero { x = -5 }));
+		ss.structure.remainBuildDelay = 1;
+		ss.structure.followers.Clear();
+		Assert.False(ss.CanFollow(new Hero { x = -5 }));
+
+		HeroSprite hs = FirstHero();
+		Climb(hs, 1);
+		StructureSprite plain = Build("Plain", 1, hs.hero.x + 2);
+		plain.AddFollowing(new Hero { x = hs.hero.x - 1 });
+		hs.OnTriggerEnter2D(plain.waitingCollider);
+		Assert.False(hs.hasTargetStructure);
+		Assert.Equal(-1, hs.hero.direction);
+	}
+
+	[Fact]
+	public void Job06_MonsterHitsHeroesStealsKeysHealsAndRevives()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		HeroSprite hs = FirstHero();
+		Hero hero = hs.hero;
+		Climb(hs, 1);
+		MonsterSprite ms = Place("1", 1, hero.x + 1);
+		Monster monster = ms.monster;
+		double hp = hero.hp;
+		ms.OnTriggerEnter2D(Tagged(hs, "Hero"));
+		Assert.Equal(hp - monster.GetAttack(), hero.hp, 6);
+		for (int i = 0; i < 400 && monster.stealTreasureKey == 0; i++)
+		{
+			monster.hp = monster.hpMax;
+			hs.OnTriggerEnter2D(Tagged(ms, "Monster"));
+		}
+		Assert.Equal(1, monster.stealTreasureKey);
+		monster.hp = monster.hpMax / 2;
+		monster.status = Creature.Status.Idle;
+		EngineHost.Run(1.1f);
+		Assert.Equal(1d, (double)p.treasureKey);
+		Assert.True(monster.hp > monster.hpMax / 2);
+		monster.hp = 0.001;
+		hs.OnTriggerEnter2D(Tagged(ms, "Monster"));
+		EngineHost.Step();
+		Assert.Equal(Creature.Status.Dead, monster.status);
+		Assert.True(EngineHost.RunUntil(() => monster.status == Creature.Status.Idle, 11), "monster never revived");
+		Assert.Equal(monster.hpMax, monster.hp);
+	}
+
+	[Fact]
+	public void GradedFloorsDoubleHeroGoldHonorAndStolenKeys()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		HeroSprite hs = FirstHero();
+		Hero hero = hs.hero;
+		Climb(hs, 1);
+		MonsterSprite ms = Place("1", 1, 3);
+		ms.TakePocketPick(Player.Treasure.TreasureKey, 1f);
+		Assert.Equal(1, ms.monster.stealTreasureKey);
+		Assert.Equal(hero.GetDieGold(), hero.GetDieGoldWithFloor());
+		UpgradeBase.GetUpgradeBase("WallRemodeling").LevelUp();
+		Assert.Equal(1, (int)p.GetFloor(1).grade);
+		Assert.Equal(2 * hero.GetDieGold(), hero.GetDieGoldWithFloor(), 6);
+		Assert.Equal(hero.GetDieExp(), hero.GetDieExpWithFloor(), 6);
+		ms.TakePocketPick(Player.Treasure.TreasureKey, 1f);
+		Assert.Equal(3, ms.monster.stealTreasureKey);
+		UpgradeBase.GetUpgradeBase("PremiumRemodeling").LevelUp();
+		Assert.Equal(2, (int)p.GetFloor(1).grade);
+		Assert.Equal(2 * hero.GetDieExp(), hero.GetDieExpWithFloor(), 6);
+		MonsterSprite thief = Place("7", 1, 4);
+		thief.monster.AddBuff(BuffBase.Type.StealKey);
+		var takes = new HashSet<double>();
+		for (int i = 0; i < 60; i++)
+		{
+			double before = thief.monster.stealTreasureKey;
+			thief.TakePocketPick(Player.Treasure.TreasureKey, 1f);
+			takes.Add(thief.monster.stealTreasureKey - before);
+		}
+		Assert.Equal(new[] { 2d, 4d }, takes.OrderBy(x => x));
+		EngineHost.Run(0.2f);
+		Assert.Equal(3 + thief.monster.stealTreasureKey, (double)p.treasureKey);
+	}
+
+	[Fact]
+	public void InitMonsterBuffGivesEachKindOfBuffToTheRightMonsters()
+	{
+		World.ToTower();
+		MonsterSprite goblin = Place("1", 1, 1), skull1 = Place("3", 1, 2), skull2 = Place("3", 1, 3), orc = Place("4", 1, 4);
+		MonsterSprite late = Place("1", 1, 5, false);
+		late.monster.AddBuff(BuffBase.Type.Heal);
+		SceneSingleton<DataManager>.Instance.InitMonsterBuff(1);
+		Assert.Empty(goblin.monster.activedBuffs.ToArray());
+		Assert.Equal(new[] { BuffBase.Type.MegaMorph, BuffBase.Type.Cognation }, skull1.monster.activedBuffs.OrderBy(b => b).ToArray());
+		Assert.Equal(new[] { BuffBase.Type.MegaMorph, BuffBase.Type.Cognation }, skull2.monster.activedBuffs.OrderBy(b => b).ToArray());
+		Assert.Equal(new[] { BuffBase.Type.MegaMorph, BuffBase.Type.Power }, orc.monster.activedBuffs.OrderBy(b => b).ToArray());
+		Assert.Empty(late.monster.activedBuffs.ToArray());
+		Assert.Equal(1.4f, skull1.transform.localScale.y, 3);
+		Assert.True(EngineHost.RunUntil(() => late.monster.isPlay(), 12), "monster never built");
+		Assert.Equal(new[] { BuffBase.Type.MegaMorph }, goblin.monster.activedBuffs.ToArray());
+		Assert.Equal(new[] { BuffBase.Type.MegaMorph }, late.monster.activedBuffs.ToArray());
+		Assert.Equal(1.4f, goblin.transform.localScale.y, 3);
+	}
+
+	[Fact]
+	public void Job07_DevilCastsLightningAndPoisonAndItsDeathCostsReputationAndHonor()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		DevilSprite devil = Wm.devilSprite;
+		UpgradeBase.GetUpgradeBase("DevilLightningDice").LevelUp(20);
+		UpgradeBase.GetUpgradeBase("DevilPoisonSmokeDice").LevelUp(20);
+		HeroSprite hs = FirstHero();
+		Hero hero = hs.hero;
+		Climb(hs, 2);
+		hero.hpMax = hero.hp = 1000;
+		GameObject smoke = devil.poisonSmoke.gameObject;
+		Assert.True(EngineHost.RunUntil(() => !smoke.activeSelf, 5), "smoke never cleared");
+		Assert.True(EngineHost.RunUntil(() => GameObject.Find("Lightning") != null, 60), "no lightning");
+		hs.OnTriggerEnter2D(Tagged(GameObject.Find("Lightning").transform, "Lightning"));
+		Assert.Equal(1000 - devil.monster.GetAttack() * 0.5, hero.hp, 6);
+		Assert.True(EngineHost.RunUntil(() => smoke.activeSelf, 60), "no poison smoke");
+		double hp = hero.hp;
+		hs.OnTriggerEnter2D(Tagged(devil.poisonSmoke, "PoisonSmoke"));
+		Assert.Equal(hp * 0.75, hero.hp, 6);
+		Assert.True(EngineHost.RunUntil(() => devil.monster.isPlay(), 40), "devil never ready");
+		p.reputation = 50;
+		p.honorExp = 5;
+		hero.attack = 1e9;
+		hero.x = devil.monster.x - 1;
+		hero.status = Creature.Status.Walk;
+		hs.OnTriggerEnter2D(Tagged(devil, "Monster"));
+		Assert.Equal(0, p.reputation);
+		Assert.Equal(5 - p.nextHonorExp / 5, p.honorExp, 6);
+		Assert.Equal("마왕이 당했습니다!", SceneSingleton<TopPanel>.Instance.toastBanner.titleText.text);
+		EngineHost.Step();
+		Assert.Equal(Creature.Status.Dead, devil.monster.status);
+	}
+
+	[Fact]
+	public void Job18_PetsStealKeysAndGoldAndFreezeHeroes()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		HeroSprite hs = FirstHero();
+		Hero hero = hs.hero;
+		UpgradeBase.GetUpgradeBase("DevilPet").LevelUp(20);
+		var pet = (PetSprite)p.FindMonsterWithId(MonsterBase.PetId).sprite;
+		Assert.Equal(2, pet.monster.floor);
+		Collider2D heroCollider = Tagged(hs, "Hero");
+		for (int i = 0; i < 60 && pet.monster.stealTreasureKey == 0; i++)
+		{
+			pet.StartWalk();
+			pet.OnTriggerEnter2D(heroCollider);
+			Assert.Equal(0, pet.monster.moveMaxSpeed);
+		}
+		pet.OnTriggerEnter2D(heroCollider);
+		Assert.Equal(20, pet.monster.stealTreasureKey);
+		pet.StartWalk();
+		Assert.Equal(pet.maxSpeed, pet.monster.moveMaxSpeed);
+
+		UpgradeBase.GetUpgradeBase("DevilFlyPet").LevelUp();
+		var fly = (FlyPetSprite)p.FindMonsterWithId(MonsterBase.FlyPetId).sprite;
+		double gold = p.gold, stolenGold = hero.GetDieGold() * (float)UpgradeBase.GetUpgradeBase("DevilFlyPet").GetCustomValue();
+		fly.OnTriggerEnter2D(heroCollider);
+		EngineHost.Run(0.5f);
+		Assert.Equal(gold + stolenGold, p.gold, 6);
+		Assert.Equal(20 + fly.monster.stealTreasureKey, (double)p.treasureKey);
+
+		UpgradeBase.GetUpgradeBase("IcePet").LevelUp(10);
+		var ice = (IcePetSprite)p.FindMonsterWithId(MonsterBase.IcePetId).sprite;
+		ice.OnTriggerStay2D(heroCollider);
+		Assert.Equal(0, ice.monster.moveMaxSpeed);
+		ice.StartIce();
+		Collider2D iceSmoke = Tagged(GameObject.Find("IceSmoke").transform, "IceSmoke");
+		for (int i = 0; i < 100 && !hero.IsBuff(HeroBase.BuffType.Freeze); i++)
+		{
+			hs.OnTriggerEnter2D(iceSmoke);
+			EngineHost.Step();
+		}
+		Assert.True(hero.IsBuff(HeroBase.BuffType.Freeze));
+		hs.SetSpeedRatio(1);
+		Assert.Equal(0, hero.currentMoveSpeed);
+	}
+
+	[Fact]
+	public void Job19_TappingTheTreasureDeerGivesDiamondsUntilItLeaves()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		Time.timeScale = 10;
+		Assert.True(EngineHost.RunUntil(() => p.FindMonsterWithId(MonsterBase.TreasureDeerId) != null, 30), "no deer came");
+		Time.timeScale = 1;
+		Monster deer = p.FindMonsterWithId(MonsterBase.TreasureDeerId);
+		var sprite = (TreasureDeerSprite)deer.sprite;
+		double diamond = p.diamond;
+		sprite.OnMouseDownEvent(Vector3.zero);
+		EngineHost.Run(0.2f);
+		Assert.Equal(diamond + 1, (double)p.diamond);
+		for (int i = 0; i < 4; i++)
+			sprite.OnMouseDownEvent(Vector3.zero);
+		EngineHost.Run(1.5f);
+		Assert.InRange((double)p.diamond - diamond, 2, 4);
+		Assert.DoesNotContain(deer, p.units);
+	}
+
+	[Fact]
+	public void Job24_FullReputationDoublesHonorThenDrains()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		HeroSprite hs = FirstHero();
+		p.reputation = p.reputationMax - 1;
+		double exp = p.honorExp, dieExp = hs.hero.GetDieExpWithFloor();
+		hs.SetToDead();
+		Assert.Equal(1, p.reputaionActived);
+		EngineHost.Run(30);
+		Assert.Equal(exp + 2 * dieExp, p.honorExp, 6);
+		Assert.InRange(p.reputation, 45, 55);
+		EngineHost.Run(31);
+		Assert.Equal(0, p.reputation);
+		Assert.Equal(0, p.reputaionActived);
+	}
+
+	[Fact]
+	public void ReputationGaugeClampsActivatesOnceAndTimeHoldsItActive()
+	{
+		var p = new Player();
+		int events = 0;
+		Action count = () => events++;
+		Player.UpdatedReputationActiveEvent += count;
+		try
+		{
+			p.AddReputation(-3);
+			Assert.Equal(0, p.reputation);
+			p.reputationBuffRemainTime = 10;
+			p.AddReputation(40);
+			p.AddReputation(-5);
+			Assert.Equal(75, p.reputation);
+			p.reputationBuffRemainTime = 0;
+			p.AddReputation(30);
+			p.AddReputation(1);
+			Assert.Equal(100, p.reputation);
+			Assert.Equal(1, p.reputaionActived);
+			Assert.Equal(1, events);
+			p.RunActivedReputation(30);
+			Assert.Equal(50, p.reputation, 3);
+			p.RunActivedReputation(31);
+			Assert.Equal(0, p.reputation);
+			Assert.Equal(0, p.reputaionActived);
+			p.RunReputationTime(5);
+			Assert.Equal(1, p.reputaionActived);
+			p.RunActivedReputation(10);
+			Assert.Equal(1, p.reputaionActived);
+			p.reputationTimeRemainTime = 0;
+			p.RunActivedReputation(0.1f);
+			Assert.Equal(0, p.reputaionActived);
+			Assert.Equal(4, events);
+			p.AddReputation(int.MinValue);
+			Assert.Equal(0, p.reputation);
+		}
+		finally { Player.UpdatedReputationActiveEvent -= count; }
+	}
+
+	[Fact]
+	public void Job25_BuffSetRunsDownThreeTimersAndDoublesKeysAndReputation()
+	{
+		World.ToTower();
+		Player p = World.Player;
+		UpgradeBase.GetUpgradeBase("BuffSet").LevelUp();
+		Assert.Equal(1800, p.reputationBuffRemainTime);
+		Assert.Equal(1800, p.keyBuffRemainTime);
+		Assert.Equal(1800, p.honorBuffRemainTime);
+		EngineHost.Run(1);
+		Assert.InRange(p.keyBuffRemainTime, 1798.9, 1799.1);
+		Assert.InRange(p.honorBuffRemainTime, 1798.9, 1799.1);
+		Assert.InRange(p.reputationBuffRemainTime, 1798.9, 1799.1);
+		double keys = p.treasureKey, total = p.totalKeyCount;
+		GoldUpUI.GoldUp(Wm.transform, 3, Player.Treasure.TreasureKey);
+		Assert.Equal(keys + 6, (double)p.treasureKey);
+		Assert.Equal(total + 3, p.totalKeyCount);
+		p.AddReputation(1);
+		Assert.Equal(2, p.reputation);
+		p.keyBuffRemainTime = p.honorBuffRemainTime = p.reputationBuffRemainTime = 0.5;
+		EngineHost.Run(1);
+		Assert.Equal(0, p.keyBuffRemainTime);
+		Assert.Equal(0, p.honorBuffRemainTime);
+		Assert.Equal(0, p.reputationBuffRemainTime);
+		GoldUpUI.GoldUp(Wm.transform, 3, Player.Treasure.TreasureKey);
+		Assert.Equal(keys + 9, (double)p.treasureKey);
+	}
+}
