@@ -12,7 +12,7 @@ using Treasure = Datas.Player.Treasure;
 
 public class EconomyTests
 {
-	const string Sku = "com.devilstower.idle.";
+	const string Sku = "com.example.tower.";
 
 	[Fact]
 	public void Job17_BuyingItemsWithDiamondsCreatesTheFlyPetAndPaysGold()
