@@ -1235,7 +1235,7 @@ public class HeroSprite : CreatureSprite
             {
                 transform.position = new Vector3(transform.position.x, transform.position.y, 3f);
             }
-            // An emptied seat is left empty instead of being moved to Idle.
+            // A seat that is already Idle is left as it is.
             if(targetStructureSeat.seatState != StructureSeat.SeatState.Idle)
             {
                 targetStructureSeat.SetSeatState(StructureSeat.SeatState.Idle);

@@ -105,7 +105,7 @@ public class MonsterPopupUI : FollowTransformUI
         Update();
 
         balloonTitle.text = monster.name;
-        // Only ordinary monsters (type None) can be removed by the player; the button is hidden
+        // Only ordinary monsters (type Normal) can be removed by the player; the button is hidden
         // for pets and the Devil.
         if (monster.type == Datas.MonsterBase.Type.Normal)
         {

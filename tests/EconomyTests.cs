@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Datas;
 using IgaworksUnityAOS;
 using UnityEngine;
@@ -21,14 +20,14 @@ public class EconomyTests
 		ItemList items = EconomyWorld.OpenItemList();
 		items.TouchedMenu(1);
 		p.diamond = 310;
-		EconomyWorld.Tap(EconomyWorld.Row(items, "DevilFlyPet"));
+		World.Tap(EconomyWorld.Row(items, "DevilFlyPet"));
 		EconomyWorld.Ok("\"마왕의 박쥐\"를 구매하시겠습니까?");
 		Assert.Equal(10, (double)p.diamond);
 		Assert.Equal(1, UpgradeBase.GetUpgradeBase("DevilFlyPet").currentLevel);
 		Assert.NotNull(p.FindMonsterWithId(MonsterBase.FlyPetId));
 
 		double gold = p.gold;
-		EconomyWorld.Tap(EconomyWorld.Row(items, "BuyGold"));
+		World.Tap(EconomyWorld.Row(items, "BuyGold"));
 		EconomyWorld.Ok("\"골드 구매\"를 구매하시겠습니까?");
 		Assert.Equal(gold, (double)p.gold);
 		EconomyWorld.Ok("1.1 A골드가 지급되었습니다");
@@ -40,12 +39,12 @@ public class EconomyTests
 	public void Job20_TreasureBoxUpgradeSpendsKeysAndRaisesTheGateFee()
 	{
 		Player p = EconomyWorld.Tower();
-		TreasureBoxList list = EconomyWorld.OpenTab<TreasureBoxList>(3);
+		TreasureBoxList list = World.OpenTab<TreasureBoxList>(3);
 		Structure gate = p.GetUnits<Structure>().First(s => s.type == StructureBase.Type.TowerGate);
 		double fee = gate.usagePrice;
 		p.AddTreasure(10, Treasure.TreasureKey);
 		UpgradeListItem row = EconomyWorld.Row(list, "GateGoldUp");
-		EconomyWorld.Tap(row);
+		World.Tap(row);
 		Assert.Equal(1, UpgradeBase.GetUpgradeBase("GateGoldUp").currentLevel);
 		Assert.Equal(10 - 6.5, (double)p.treasureKey, 6);
 		Assert.Equal(fee * 1.1, gate.usagePrice, 6);
@@ -94,14 +93,14 @@ public class EconomyTests
 	public void Job22_QuestDoneShowsAToastAndTheRowTapPaysTheReward()
 	{
 		Player p = EconomyWorld.Tower();
-		QuestList list = EconomyWorld.OpenTab<QuestList>(2);
+		QuestList list = World.OpenTab<QuestList>(2);
 		QuestListItem row = EconomyWorld.Row<QuestListItem>(list, "TreasureKey");
 		Assert.False(row.confirmButton.interactable);
 		p.AddTreasure(5, Treasure.TreasureKey);
 		Assert.Equal("\"열쇠 모으기\" 퀘스트 완료!", SceneSingleton<TopPanel>.Instance.toastBanner.titleText.text);
 		Assert.True(row.confirmButton.interactable);
 		double diamonds = p.diamond;
-		EconomyWorld.Tap(row);
+		World.Tap(row);
 		Assert.Equal(diamonds + 5, (double)p.diamond);
 		Assert.Equal(2, p.GetQuestLevel(QuestBase.KeyName.TreasureKey));
 		Assert.False(row.confirmButton.interactable);
@@ -126,9 +125,9 @@ public class EconomyTests
 	public void Job26_StorePurchaseIsRefusedUnpaidAndDeliversDiamondsOncePaid()
 	{
 		Player p = EconomyWorld.Tower();
-		StoreList store = EconomyWorld.OpenTab<StoreList>(5);
+		StoreList store = World.OpenTab<StoreList>(5);
 		double diamonds = p.diamond;
-		EconomyWorld.Tap(EconomyWorld.Row(store, "StoreDiamond2"));
+		World.Tap(EconomyWorld.Row(store, "StoreDiamond2"));
 		EngineHost.Run(1);
 		Assert.Equal(diamonds, (double)p.diamond);
 		Assert.Equal(0, UpgradeBase.GetUpgradeBase("StoreDiamond2").currentLevel);
@@ -171,9 +170,9 @@ public class EconomyTests
 	public void Job28_VideoRewardWithoutAnAdSaysTheVideoIsNotReadyAndGivesNothing()
 	{
 		Player p = EconomyWorld.Tower();
-		StoreList store = EconomyWorld.OpenTab<StoreList>(5);
+		StoreList store = World.OpenTab<StoreList>(5);
 		double diamonds = p.diamond;
-		EconomyWorld.Tap(EconomyWorld.Row<ProgressUpgradeListItem>(store, "RewardDiamond"));
+		World.Tap(EconomyWorld.Row<ProgressUpgradeListItem>(store, "RewardDiamond"));
 		Assert.NotNull(EconomyWorld.Box("동영상 준비 중입니다. 잠시 후 다시 시도해 주세요"));
 		Assert.Equal(diamonds, (double)p.diamond);
 	}
@@ -182,10 +181,10 @@ public class EconomyTests
 	public void Job29_OfferwallRowOpensTheOfferwallAndItsClosingDeliversNothingNew()
 	{
 		Player p = EconomyWorld.Tower();
-		StoreList store = EconomyWorld.OpenTab<StoreList>(5);
+		StoreList store = World.OpenTab<StoreList>(5);
 		List<string> log = EconomyWorld.Log();
 		double diamonds = p.diamond;
-		EconomyWorld.Tap(EconomyWorld.Row(store, "OfferWall"));
+		World.Tap(EconomyWorld.Row(store, "OfferWall"));
 		Assert.Contains("[Igaworks] openOfferwall: not available", log);
 		Assert.Equal(0, UpgradeBase.GetUpgradeBase("OfferWall").currentLevel);
 		IgaworksUnityPluginAOS.OnClosedOfferwallPage();
@@ -209,7 +208,7 @@ public class EconomyTests
 
 		items.TouchedMenu(0);
 		p.diamond = 150;
-		EconomyWorld.Tap(EconomyWorld.Row(items, "DevilSet"));
+		World.Tap(EconomyWorld.Row(items, "DevilSet"));
 		EconomyWorld.Ok("\"마왕 세트\"를 구매하시겠습니까?");
 		Assert.Equal(0, (double)p.diamond);
 		Assert.Equal(1, UpgradeBase.GetUpgradeBase("DevilHead").currentLevel);
@@ -219,7 +218,7 @@ public class EconomyTests
 		Assert.False(EconomyWorld.Row(items, "DevilSet").confirmButton.interactable);
 
 		items.TouchedMenu(1);
-		EconomyWorld.Tap(EconomyWorld.Row(items, "HeroKarta"));
+		World.Tap(EconomyWorld.Row(items, "HeroKarta"));
 		EconomyWorld.Ok("보유한 다이아몬드가 부족합니다.");
 		Assert.Equal(0, UpgradeBase.GetUpgradeBase("HeroKarta").currentLevel);
 		Assert.Equal(5, SceneSingleton<BottomPanel>.Instance.currentTabIndex);
@@ -396,7 +395,7 @@ public class EconomyTests
 			Assert.Equal(1, (int)Singleton<AccountManager>.Instance.account.isPaid);
 
 			ItemList items = EconomyWorld.OpenItemList();
-			EconomyWorld.Tap(EconomyWorld.Row<ProgressUpgradeListItem>(items, "RewardReputation"));
+			World.Tap(EconomyWorld.Row<ProgressUpgradeListItem>(items, "RewardReputation"));
 			Assert.Equal(300, p.reputationTimeRemainTime);
 			Assert.Equal(1, p.reputaionActived);
 		}
@@ -410,8 +409,6 @@ public class EconomyTests
 
 static class EconomyWorld
 {
-	static readonly FieldInfo objects = typeof(EngineHost).GetField("objects", BindingFlags.NonPublic | BindingFlags.Static);
-
 	// The tower in play, with the login reward box of a fresh server account accepted.
 	public static Player Tower()
 	{
@@ -426,14 +423,6 @@ static class EconomyWorld
 		var lines = new List<string>();
 		Application.RegisterLogCallback((text, stack, type) => lines.Add(text));
 		return lines;
-	}
-
-	public static T OpenTab<T>(int index) where T : Component
-	{
-		BottomPanel bottom = SceneSingleton<BottomPanel>.Instance;
-		T list = bottom.tabPanels[index].AddComponent<T>();
-		bottom.TouchedMenuButton(index);
-		return list;
 	}
 
 	// The Item tab as its prefab is wired: a scroll content and a button per sub-tab.
@@ -456,17 +445,9 @@ static class EconomyWorld
 			&& ((r.key as UpgradeBase)?.keyName ?? (r.key as QuestBase)?.keyName.ToString()) == keyName);
 	}
 
-	public static void Tap(ListItem row)
-	{
-		foreach (EventTrigger.Entry entry in row.confirmButton.GetComponent<EventTrigger>().triggers.ToArray())
-			if (entry.eventID == EventTriggerType.PointerUp) entry.callback.Invoke(null);
-	}
-
 	public static OsMsgBox Box(string text)
 	{
-		return ((List<GameObject>)objects.GetValue(null)).ToArray()
-			.Where(g => g && g.activeInHierarchy && g.name == "OsMsgBox(Clone)")
-			.Select(g => g.GetComponent<OsMsgBox>()).FirstOrDefault(b => b && b.contentText.text.Contains(text));
+		return World.MsgBoxes().FirstOrDefault(b => b.contentText.text.Contains(text));
 	}
 
 	public static void Ok(string text)

@@ -35,19 +35,6 @@ public class TowerUiTests
 		return null;
 	}
 
-	static void Tap(ListItem row)
-	{
-		foreach (var entry in row.confirmButton.GetComponent<EventTrigger>().triggers.ToArray())
-			entry.callback.Invoke(new PointerEventData(EventSystem.current));
-	}
-
-	static T OpenTab<T>(int index) where T : Component
-	{
-		T list = Bottom.tabPanels[index].GetComponent<T>() ?? Bottom.tabPanels[index].AddComponent<T>();
-		Bottom.TouchedMenuButton(index);
-		return list;
-	}
-
 	// A press and release on the tower where nothing is hit (no physics answers the ray).
 	static void TapWorld(Vector3 down, Vector3 up)
 	{
@@ -65,11 +52,9 @@ public class TowerUiTests
 		EngineHost.Step();
 	}
 
-	// The open message box with that text (start-up boxes such as the attendance reward may be open too).
 	static OsMsgBox MsgBox(string text)
 	{
-		return GameObject.FindGameObjectsWithTag("Untagged").Concat(GameObject.FindGameObjectsWithTag("PopupStack"))
-			.Where(g => g.name == "OsMsgBox(Clone)").Select(g => g.GetComponent<OsMsgBox>()).FirstOrDefault(b => b.contentText.text == text);
+		return World.MsgBoxes().FirstOrDefault(b => b.contentText.text == text);
 	}
 
 	// Runs body with a Resources folder that also holds the given art files (their content is never read).
@@ -104,7 +89,7 @@ public class TowerUiTests
 		Assert.True(Bottom.monsterSelectionList.gameObject.activeInHierarchy);
 		var row = Row<MonsterSelectionListItem>(Bottom.monsterSelectionList, MonsterBase.GetMonsterBase("1"));
 		Assert.Equal("배치가능\n0/1", row.simpleText.text);
-		Tap(row);
+		World.Tap(row);
 		Monster monster = player.GetUnits<Monster>(1).Single();
 		Assert.Equal(("1", button.x), (monster.monsterId, monster.x));
 		Assert.DoesNotContain(button, player.units);
@@ -115,7 +100,7 @@ public class TowerUiTests
 		Assert.True(((MonsterSprite)monster.sprite).spriteRenderer.gameObject.activeSelf);
 		TapBuildButton(BuildButton(1), -0.5f);
 		Assert.Equal("배치완료\n1/1", row.simpleText.text);
-		Tap(row);
+		World.Tap(row);
 		Assert.Single(player.GetUnits<Monster>(1));
 	}
 
@@ -130,11 +115,11 @@ public class TowerUiTests
 		var fountain = Row<StructureSelectionListItem>(Bottom.structureSelectionList, StructureBase.GetStructureBase("Fountain"));
 		Assert.Equal("연구필요", fountain.simpleText.text);
 		Assert.Equal(Color.black, fountain.backHeadImage.color);
-		Tap(fountain);
+		World.Tap(fountain);
 		Assert.Empty(player.GetUnits<Structure>(1).Where(s => s.structureId == "Fountain"));
 		var restaurant = Row<StructureSelectionListItem>(Bottom.structureSelectionList, StructureBase.GetStructureBase("Restaurant"));
 		Assert.Equal("설치가능\n0/1", restaurant.simpleText.text);
-		Tap(restaurant);
+		World.Tap(restaurant);
 		Structure built = player.GetUnits<Structure>(1).Single(s => s.structureId == "Restaurant");
 		Assert.Equal(button.x, built.x);
 		Assert.DoesNotContain(button, player.units);
@@ -237,18 +222,18 @@ public class TowerUiTests
 	{
 		World.ToTower();
 		Player player = World.Player;
-		MonsterList list = OpenTab<MonsterList>(1);
+		MonsterList list = World.OpenTab<MonsterList>(1);
 		MonsterBase goblin = MonsterBase.GetMonsterBase("1");
 		var row = Row<MonsterListItem>(list, goblin);
 		double price = goblin.GetLvUpPrice();
 		player.AddTreasure(price - 1, Player.Treasure.Gold);
 		Assert.False(row.confirmButton.interactable);
-		Tap(row);
+		World.Tap(row);
 		Assert.Equal(0, goblin.currentLevel);
 		player.AddTreasure(1, Player.Treasure.Gold);
 		Assert.True(row.confirmButton.interactable);
 		Assert.Equal("고용", row.incrementText.text);
-		Tap(row);
+		World.Tap(row);
 		Assert.Equal((1L, 0d), (goblin.currentLevel, (double)player.gold));
 		Assert.Equal("LEVEL UP", row.incrementText.text);
 		Assert.Equal(1, goblin.GetBuildLimitCount());
@@ -264,12 +249,12 @@ public class TowerUiTests
 	{
 		World.ToTower();
 		Player player = World.Player;
-		DevilList list = OpenTab<DevilList>(0);
+		DevilList list = World.OpenTab<DevilList>(0);
 		UpgradeBase buildFloor = UpgradeBase.GetUpgradeBase("BuildFloor");
 		var row = Row<UpgradeListItem>(list, buildFloor);
 		Assert.False(row.confirmButton.interactable);
 		player.AddTreasure(buildFloor.GetLvUpPrice(), Player.Treasure.Gold);
-		Tap(row);
+		World.Tap(row);
 		Assert.Equal((0d, 1, 3), ((double)player.gold, buildFloor.currentLevel, player.GetTopFloor()));
 		Assert.Equal(Floor.Type.Normal, player.GetFloor(2).type);
 		Assert.Equal(3, player.GetUnits<Structure>(2).Count(s => s.type == StructureBase.Type.BuildButton));
@@ -285,11 +270,11 @@ public class TowerUiTests
 		TapBuildButton(BuildButton(1), 0.5f);
 		var fountain = Row<StructureSelectionListItem>(Bottom.structureSelectionList, StructureBase.GetStructureBase("Fountain"));
 		Assert.False(fountain.confirmButton.interactable);
-		DevilList list = OpenTab<DevilList>(0);
+		DevilList list = World.OpenTab<DevilList>(0);
 		UpgradeBase research = UpgradeBase.GetUpgradeBase("ResearchSpecial");
 		var row = Row<ProgressUpgradeListItem>(list, research);
 		player.AddTreasure(research.GetLvUpPrice(), Player.Treasure.Gold);
-		Tap(row);
+		World.Tap(row);
 		Assert.Equal(0d, (double)player.gold);
 		Assert.True(research.IsLevelUpInProgress());
 		Assert.False(row.confirmButton.interactable);
@@ -515,7 +500,7 @@ public class TowerUiTests
 		Assert.Equal(1, research.currentLevel);
 		Assert.False(research.IsLevelUpInProgress());
 		player.upgradeLevels["ResearchRest"] = research.maxLevel;
-		var row = Row<ProgressUpgradeListItem>(OpenTab<DevilList>(0), UpgradeBase.GetUpgradeBase("ResearchRest"));
+		var row = Row<ProgressUpgradeListItem>(World.OpenTab<DevilList>(0), UpgradeBase.GetUpgradeBase("ResearchRest"));
 		Assert.Equal(("MAX", false), (row.simpleText.text, row.confirmButton.interactable));
 	}
 }

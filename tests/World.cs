@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using Datas;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -77,6 +78,29 @@ static class World
 	public static void AwaitServer()
 	{
 		Assert.True(EngineHost.RunUntil(() => Singleton<OsHttpManager>.Instance.requestQueue.Count == 0, 30), "server requests pending");
+	}
+
+	// Opens a bottom tab whose panel carries the list T, as the scene's panel would.
+	public static T OpenTab<T>(int index) where T : Component
+	{
+		BottomPanel bottom = SceneSingleton<BottomPanel>.Instance;
+		T list = bottom.tabPanels[index].GetComponent<T>() ?? bottom.tabPanels[index].AddComponent<T>();
+		bottom.TouchedMenuButton(index);
+		return list;
+	}
+
+	// A tap on a list row's confirm button: its EventTrigger's PointerUp callbacks, as the EventSystem sends them.
+	public static void Tap(ListItem row)
+	{
+		foreach (EventTrigger.Entry entry in row.confirmButton.GetComponent<EventTrigger>().triggers.ToArray())
+			if (entry.eventID == EventTriggerType.PointerUp) entry.callback.Invoke(new PointerEventData(EventSystem.current));
+	}
+
+	// Every open message box; start-up boxes such as the attendance reward may be open too.
+	public static IEnumerable<OsMsgBox> MsgBoxes()
+	{
+		return GameObject.FindGameObjectsWithTag("Untagged").Concat(GameObject.FindGameObjectsWithTag("PopupStack"))
+			.Where(g => g.name == "OsMsgBox(Clone)").Select(g => g.GetComponent<OsMsgBox>());
 	}
 
 	public static Player Player { get { return SceneSingleton<DataManager>.Instance.player; } }
