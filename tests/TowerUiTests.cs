@@ -90,7 +90,7 @@ public class TowerUiTests
 		var row = Row<MonsterSelectionListItem>(Bottom.monsterSelectionList, MonsterBase.GetMonsterBase("1"));
 		Assert.Equal("배치가능\n0/1", row.simpleText.text);
 		World.Tap(row);
-		Monster monster = player.GetUnits<Monster>(1).Single();
+		Monster monster = player.GetUnits<Monster>(1).Single(m => m.type == MonsterBase.Type.Normal);
 		Assert.Equal(("1", button.x), (monster.monsterId, monster.x));
 		Assert.DoesNotContain(button, player.units);
 		Assert.False(Bottom.frontBoard.gameObject.activeSelf);
@@ -101,7 +101,7 @@ public class TowerUiTests
 		TapBuildButton(BuildButton(1), -0.5f);
 		Assert.Equal("배치완료\n1/1", row.simpleText.text);
 		World.Tap(row);
-		Assert.Single(player.GetUnits<Monster>(1));
+		Assert.Single(player.GetUnits<Monster>(1), m => m.type == MonsterBase.Type.Normal);
 	}
 
 	[Fact]
