@@ -322,7 +322,7 @@ public class HeroSprite : CreatureSprite
             {
                 if (targetStructureSeat.seatState == StructureSeat.SeatState.Perform)
                 {
-                    if (hero.targetStructure.type == Datas.StructureBase.Type.None)
+                    if (hero.targetStructure.type == Datas.StructureBase.Type.TowerGate)
                     {
                         isWaitingAnimation = true;
                         animator.SetTrigger("Idle");
@@ -860,9 +860,9 @@ public class HeroSprite : CreatureSprite
         {
             StructureSprite structureSprite = other.GetComponentInParent<StructureSprite>();
 
-            if (structureSprite.structure.type == Datas.StructureBase.Type.None)
+            if (structureSprite.structure.type == Datas.StructureBase.Type.TowerGate)
             {
-                // A failed queue at a plain structure makes the hero turn round and leave.
+                // A failed queue at the gate makes the hero turn round and leave.
                 if (!FollowStructure(structureSprite))
                 {
                     ReverseDirection();
@@ -1168,7 +1168,7 @@ public class HeroSprite : CreatureSprite
 
         if (creature != null && targetStructureSeat)
         {
-            if (targetStructureSprite.structure.type != Datas.StructureBase.Type.None)
+            if (targetStructureSprite.structure.type != Datas.StructureBase.Type.TowerGate)
             {
                 if (targetStructureSprite.structure.type == Datas.StructureBase.Type.Food)
                 {

@@ -142,6 +142,20 @@ public class TowerLifeTests
 		Player p = World.Player;
 		HeroSprite hs = FirstHero();
 		Hero hero = hs.hero;
+		p.upgradeLevels["GateGoldUp"] = 1;
+		Structure gate = p.GetUnits<Structure>(0).Single(s => s.type == StructureBase.Type.TowerGate);
+		gate.UpdateFromBase();
+		Assert.Equal(11, gate.usagePrice, 6);
+		var gs = (StructureSprite)gate.sprite;
+		Seat(hs, gs, Hero.Desire.Food);
+		Assert.True(EngineHost.RunUntil(() => hs.isWaitingAnimation, 10), "hero never paid at the gate");
+		hs.EndSeatEvent();
+		hs.IdleSeatEvent();
+		EngineHost.Run(0.5f);
+		Assert.Equal((11d, gate.honorExp, 0, 0), ((double)p.gold, (double)p.honorExp, p.GetQuestValue(QuestBase.KeyName.HaveFood), p.reputation));
+		Assert.Equal((11d, 1L), (gate.totalIncome, gate.totalUse));
+		Assert.Equal(Creature.Status.Walk, hero.status);
+
 		Climb(hs, 1);
 		StructureSprite ss = Build("Restaurant", 1, hero.x + 2);
 		Seat(hs, ss, Hero.Desire.Food);
@@ -159,6 +173,12 @@ public class TowerLifeTests
 		Assert.Equal(1, p.reputation);
 		Assert.Equal(price, ss.structure.totalIncome);
 		Assert.Equal(1, ss.structure.totalUse);
+
+		// A full gate queue turns the hero back.
+		for (int i = 0; i < 6; i++)
+			gs.AddFollowing(new Hero { x = hero.x + 1 - i * 0.1f });
+		hs.OnTriggerEnter2D(gs.waitingCollider);
+		Assert.Equal((false, -1), (hs.hasTargetStructure, hero.direction));
 	}
 
 	[Fact]
