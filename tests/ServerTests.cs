@@ -31,6 +31,7 @@ public class ServerTests
 		Assert.Equal(1L, (long)Account.id);
 		Assert.NotEqual("", (string)Account.socialId);
 		Assert.NotNull(UpgradeBase.GetUpgradeBase("BuildFloor"));
+		Assert.False(GameManager.isDebug || SceneSingleton<TopPanel>.Instance.transform.Find("DebugPanel").gameObject.activeSelf);
 		Assert.Contains("accountId", ObscuredPrefs.GetString("loginData"));
 		string dataUrl = GameManager.GetServerUrl() + "get_game_datas.json?ver=" + Account.gameDataVersion;
 		Assert.Contains("upgradeBases", ObscuredPrefs.GetString(dataUrl + "{\"gameDataVersion\":\"" + Account.gameDataVersion + "\",\"versionName\":\"1.0.0\"}"));
@@ -200,14 +201,8 @@ public class ServerTests
 	[Fact]
 	public void Job42_ServerDebugFlagShowsTheDebugPanelWhoseButtonsGrantAndRestart()
 	{
-		World.Boot();
-		string server = GameManager.GetServerUrl();
-		using (Fake((context, body) => Forward(server, context, body).Replace("\"debug\":0", "\"debug\":1")))
-		{
-			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "TowerScene" && Singleton<GameManager>.Instance.isInPlay, Wait));
-			Settle();
-		}
-		Singleton<GameManager>.Instance.buildInfo.serverUrl = server;
+		World.ToTower(serverData: "{ \"debugAccounts\": [1] }");
+		Settle();
 		Assert.True(GameManager.isDebug);
 		TopPanel top = SceneSingleton<TopPanel>.Instance;
 		Assert.True(top.transform.Find("DebugPanel").gameObject.activeSelf);
@@ -579,13 +574,6 @@ public class ServerTests
 		TypeCoupon(code);
 		Bottom.couponPanel.TouchedSendButton();
 		return Answer();
-	}
-
-	// Passes a request on to the server stand-in; returns its reply.
-	static string Forward(string server, HttpListenerContext context, string body)
-	{
-		using (var client = new WebClient { Encoding = Encoding.UTF8 })
-			return client.UploadString(server + context.Request.Url.Segments.Last() + context.Request.Url.Query, body);
 	}
 
 	static void OpenAttendance()

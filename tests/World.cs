@@ -21,11 +21,11 @@ static class World
 
 	static int port;
 
-	// Fresh engine, storage and (when asked) server; builds the player's scenes and loads CompanyScene.
-	public static void Boot(bool withServer = true)
+	// Fresh engine, storage and (when asked) server, with its own data file when given; builds the player's scenes and loads CompanyScene.
+	public static void Boot(bool withServer = true, string serverData = null)
 	{
 		Server?.Dispose();
-		Server = withServer ? new GameServerProcess() : null;
+		Server = withServer ? new GameServerProcess(serverData) : null;
 		port = withServer ? Server.Port : FreePort();
 		string data = Path.Combine(Path.GetTempPath(), "devil-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(data);
@@ -51,9 +51,9 @@ static class World
 	}
 
 	// Boots and plays until the tower scene is in play.
-	public static void ToTower(bool withServer = true)
+	public static void ToTower(bool withServer = true, string serverData = null)
 	{
-		Boot(withServer);
+		Boot(withServer, serverData);
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "TowerScene" && Singleton<GameManager>.Instance.isInPlay, 120), "tower not reached");
 	}
 
@@ -122,10 +122,15 @@ sealed class GameServerProcess : IDisposable
 	public readonly string StatePath = Path.Combine(Path.GetTempPath(), "devil-tests", Guid.NewGuid().ToString("N") + ".json");
 	readonly Process process;
 
-	public GameServerProcess()
+	public GameServerProcess(string data = null)
 	{
-		string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GameServer.exe");
-		process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + Port + " --state \"" + StatePath + "\"")
+		string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GameServer.exe"), args = "";
+		if (data != null)
+		{
+			File.WriteAllText(StatePath + ".data", data);
+			args = " --data \"" + StatePath + ".data\"";
+		}
+		process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + Port + " --state \"" + StatePath + "\"" + args)
 		{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
 		process.OutputDataReceived += (s, e) => { };
 		process.BeginOutputReadLine();

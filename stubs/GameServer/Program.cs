@@ -33,11 +33,13 @@ static class Program
 
 	class Coupon { public string code; public int diamond; public DateTime expiry; }
 
-	// serverData.json: the coupon list, and the diamonds granted to each account id in all (paid out by get_reward).
+	// serverData.json: the coupon list, the diamonds granted to each account id in all (paid out by get_reward),
+	// and the ids of the accounts that log in with debug on.
 	class ServerData
 	{
 		public List<Coupon> coupons = new List<Coupon>();
 		public Dictionary<long, int> rewards = new Dictionary<long, int>();
+		public List<long> debugAccounts = new List<long>();
 	}
 
 	static State state;
@@ -195,7 +197,7 @@ static class Program
 		account.token = Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N").Substring(0, 8);
 
 		items["accountId"] = account.id;
-		items["debug"] = 0;
+		items["debug"] = serverData.debugAccounts.Contains(account.id) ? 1 : 0;
 		items["rewardDiamond"] = PendingReward(account);
 		items["saveData"] = account.saveData;
 		items["gameDataVersion"] = GameDataVersion();
