@@ -17,8 +17,9 @@ public class EconomyTests
 	public void Job17_BuyingItemsWithDiamondsCreatesTheFlyPetAndPaysGold()
 	{
 		Player p = EconomyWorld.Tower();
-		ItemList items = EconomyWorld.OpenItemList();
+		ItemList items = World.OpenTab<ItemList>(4);
 		items.TouchedMenu(1);
+		Assert.Equal((true, false, true), (items.gameObject.activeInHierarchy, items.scrollContents[0].parent.gameObject.activeSelf, items.scrollContents[1].parent.gameObject.activeSelf));
 		p.diamond = 310;
 		World.Tap(EconomyWorld.Row(items, "DevilFlyPet"));
 		EconomyWorld.Ok("\"마왕의 박쥐\"를 구매하시겠습니까?");
@@ -33,6 +34,10 @@ public class EconomyTests
 		EconomyWorld.Ok("1.1 A골드가 지급되었습니다");
 		Assert.Equal(gold + 1100, (double)p.gold);
 		Assert.Equal(0, (double)p.diamond);
+
+		SceneSingleton<BottomPanel>.Instance.CloseBackBoard();
+		World.OpenTab<ItemList>(4);
+		Assert.Equal((true, true), (items.gameObject.activeInHierarchy, items.scrollContents[1].parent.gameObject.activeInHierarchy));
 	}
 
 	[Fact]
@@ -145,7 +150,6 @@ public class EconomyTests
 	{
 		Player p = EconomyWorld.Tower();
 		BottomPanel bottom = SceneSingleton<BottomPanel>.Instance;
-		bottom.CloseFrontOverBoard();
 		Assert.False(bottom.beginnerPackPanel.gameObject.activeSelf);
 		p.honor = 79;
 		p.nextHonorExp = Player.GetNextHonorExp(79);
@@ -199,7 +203,7 @@ public class EconomyTests
 	public void ItemRowsLockWhatCannotBeBoughtAndOfferTheStoreWhenDiamondsAreShort()
 	{
 		Player p = EconomyWorld.Tower();
-		ItemList items = EconomyWorld.OpenItemList();
+		ItemList items = World.OpenTab<ItemList>(4);
 		items.TouchedMenu(1);
 		Assert.False(EconomyWorld.Row(items, "PremiumRemodeling").confirmButton.interactable);
 		UpgradeBase.GetUpgradeBase("WallRemodeling").LevelUp();
@@ -394,7 +398,7 @@ public class EconomyTests
 			Assert.Contains("[GoogleAnalytics] SendEvent Hack / Paid / RESULT_NOT_LICENSED", output.ToString());
 			Assert.Equal(1, (int)Singleton<AccountManager>.Instance.account.isPaid);
 
-			ItemList items = EconomyWorld.OpenItemList();
+			ItemList items = World.OpenTab<ItemList>(4);
 			World.Tap(EconomyWorld.Row<ProgressUpgradeListItem>(items, "RewardReputation"));
 			Assert.Equal(300, p.reputationTimeRemainTime);
 			Assert.Equal(1, p.reputaionActived);
@@ -423,18 +427,6 @@ static class EconomyWorld
 		var lines = new List<string>();
 		Application.RegisterLogCallback((text, stack, type) => lines.Add(text));
 		return lines;
-	}
-
-	// The Item tab as its prefab is wired: a scroll content and a button per sub-tab.
-	public static ItemList OpenItemList()
-	{
-		BottomPanel bottom = SceneSingleton<BottomPanel>.Instance;
-		GameObject panel = bottom.tabPanels[4];
-		ItemList list = panel.AddComponent<ItemList>();
-		list.scrollContents = new List<Transform> { panel.transform.Find("Normal/Content"), panel.transform.Find("Premium/Content") };
-		list.menuButtons = new List<UnityEngine.UI.Button> { panel.transform.Find("NormalButton").GetComponent<UnityEngine.UI.Button>(), panel.transform.Find("PremiumButton").GetComponent<UnityEngine.UI.Button>() };
-		bottom.TouchedMenuButton(4);
-		return list;
 	}
 
 	public static UpgradeListItem Row(Component list, string keyName) { return Row<UpgradeListItem>(list, keyName); }

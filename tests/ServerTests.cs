@@ -57,6 +57,7 @@ public class ServerTests
 		Assert.Equal(2, player.GetTopFloor());
 		Assert.NotNull(player.GetUnits<Devil>().Single().sprite);
 		Assert.All(player.GetUnits<Floor>(), floor => Assert.NotNull(floor.sprite));
+		Assert.Equal(3, player.GetUnits<Floor>().Select(floor => floor.sprite.transform.position.y).Distinct().Count());
 		Assert.Contains("Datas.Devil", ObscuredPrefs.GetString(DataManager.SaveKey + 1));
 	}
 
@@ -80,7 +81,7 @@ public class ServerTests
 		List<string> texts = Settle();
 		Assert.Contains("다이아몬드 300개가 배달되었습니다.", texts);
 		Assert.Equal(0, (int)Account.rewardDiamond);
-		Assert.Equal(300 + 10 * World.Player.attendanceCount, (double)World.Player.diamond);
+		Assert.Equal(300, (double)World.Player.diamond);
 		Singleton<GameManager>.Instance.isInPlay = false;
 		Singleton<AccountManager>.Instance.RequestReward("login");
 		Assert.Empty(Singleton<OsHttpManager>.Instance.requestQueue);
@@ -98,22 +99,26 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job32_AttendancePaysTheDayReward()
+	public void Job32_AttendancePaysTheDayRewardWhenOpened()
 	{
 		World.ToTower();
 		Settle();
 		Player player = World.Player;
-		int day = player.attendanceCount;
 		double diamonds = player.diamond;
+		Assert.Equal((0, ""), (player.attendanceCount, player.attendanceDate));
+		Bottom.ShowAttendancePanel();
+		Press(Box("1일차 보상이 지급되었습니다"));
+		Assert.Equal((1, Today), (player.attendanceCount, player.attendanceDate));
+		Assert.Equal(diamonds + 10, (double)player.diamond);
+
+		player.attendanceCount = 9;
 		player.attendanceDate = "20000101";
 		using (Fake((context, body) => Reply(0, "", "{\"attendanceDate\":\"" + Today + "\"}")))
 		{
 			OpenAttendance();
-			Press(Box((day + 1) + "일차 보상이 지급되었습니다"));
+			Press(Box("10일차 보상이 지급되었습니다"));
 		}
-		Assert.Equal(day + 1, player.attendanceCount);
-		Assert.Equal(Today, player.attendanceDate);
-		Assert.Equal(diamonds + Bottom.attendancePanel.days[day].diamond, (double)player.diamond);
+		Assert.Equal(diamonds + 10 + 500, (double)player.diamond);
 	}
 
 	[Fact]
@@ -388,7 +393,6 @@ public class ServerTests
 		World.ToTower();
 		Settle();
 		Player player = World.Player;
-		player.attendanceDate = "20000101";
 		OpenAttendance();
 		Settle();
 		int count = player.attendanceCount;

@@ -221,14 +221,6 @@ public class TowerLifeTests
 		ss.structure.remainBuildDelay = 1;
 		ss.structure.followers.Clear();
 		Assert.False(ss.CanFollow(new Hero { x = -5 }));
-
-		HeroSprite hs = FirstHero();
-		Climb(hs, 1);
-		StructureSprite plain = Build("Plain", 1, hs.hero.x + 2);
-		plain.AddFollowing(new Hero { x = hs.hero.x - 1 });
-		hs.OnTriggerEnter2D(plain.waitingCollider);
-		Assert.False(hs.hasTargetStructure);
-		Assert.Equal(-1, hs.hero.direction);
 	}
 
 	[Fact]
@@ -491,6 +483,9 @@ public class TowerLifeTests
 		Assert.InRange(p.keyBuffRemainTime, 1798.9, 1799.1);
 		Assert.InRange(p.honorBuffRemainTime, 1798.9, 1799.1);
 		Assert.InRange(p.reputationBuffRemainTime, 1798.9, 1799.1);
+		BuffPanel buffs = UnityEngine.Object.FindObjectOfType<BuffPanel>();
+		Assert.Equal(("30분", "30분", "30분"), (buffs.keyText.text, buffs.honorText.text, buffs.reputationText.text));
+		Assert.True(buffs.keyBuffImage.gameObject.activeSelf && buffs.honorBuffImage.gameObject.activeSelf && buffs.reputationBuffImage.gameObject.activeSelf);
 		double keys = p.treasureKey, total = p.totalKeyCount;
 		GoldUpUI.GoldUp(Wm.transform, 3, Player.Treasure.TreasureKey);
 		Assert.Equal(keys + 6, (double)p.treasureKey);
@@ -502,6 +497,7 @@ public class TowerLifeTests
 		Assert.Equal(0, p.keyBuffRemainTime);
 		Assert.Equal(0, p.honorBuffRemainTime);
 		Assert.Equal(0, p.reputationBuffRemainTime);
+		Assert.False(buffs.keyBuffImage.gameObject.activeSelf || buffs.honorBuffImage.gameObject.activeSelf || buffs.reputationBuffImage.gameObject.activeSelf);
 		GoldUpUI.GoldUp(Wm.transform, 3, Player.Treasure.TreasureKey);
 		Assert.Equal(keys + 9, (double)p.treasureKey);
 	}

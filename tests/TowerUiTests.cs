@@ -162,7 +162,7 @@ public class TowerUiTests
 		Devil devil = World.Player.GetUnits<Devil>().Single();
 		devil.sprite.OnMouseDownEvent(Vector3.zero);
 		Assert.Same(devil, canvas.monsterPopupUI.monster);
-		Assert.False(canvas.monsterPopupUI.buttonTitle.transform.parent.gameObject.activeSelf);
+		Assert.Equal((true, false), (canvas.monsterPopupUI.gameObject.activeSelf, canvas.monsterPopupUI.buttonTitle.transform.parent.gameObject.activeSelf));
 		canvas.monsterPopupUI.TouchedDetailButton();
 		Assert.Same(devil, Bottom.characterInfoPanel.creature);
 		devil.sprite.OnMouseDownEvent(Vector3.zero);
@@ -182,15 +182,16 @@ public class TowerUiTests
 	{
 		World.ToTower();
 		var scroll = SceneSingleton<TowerScroll>.Instance;
-		SceneSingleton<WorldManager>.Instance.floorSize = new Vector2(7, 4);
 		Transform camera = Camera.main.transform;
 		SceneSingleton<TopPanel>.Instance.devilAlertButton.TouchedAlertButton();
 		EngineHost.Run(3);
-		Assert.Equal(8, camera.position.y, 2);
-		float max = 6 + 4 * 3 - Camera.main.orthographicSize;
+		// A floor is its blank sprite and top bar, one unit each: the devil's floor 2 stands at y 4.
+		Assert.Equal(4, camera.position.y, 2);
+		float max = 6 + 2 * 3 - Camera.main.orthographicSize, min = -0.7f - Bottom.currentBottomHeight + Camera.main.orthographicSize;
+		Assert.True(min < max);
 		scroll.OnPointerDown(new PointerEventData(EventSystem.current) { position = new Vector2(360, 1280) });
 		scroll.OnDrag(new PointerEventData(EventSystem.current) { position = new Vector2(360, 0) });
-		Assert.Equal(max + (8 + 10 - max) / 2, camera.position.y, 2);
+		Assert.Equal(max + (4 + 10 - max) / 2, camera.position.y, 2);
 		scroll.OnPointerUp(new PointerEventData(EventSystem.current) { position = new Vector2(360, 0) });
 		EngineHost.Run(3);
 		Assert.Equal(max, camera.position.y, 2);
@@ -198,6 +199,11 @@ public class TowerUiTests
 		scroll.MoveToFloor(-1);
 		EngineHost.Run(3);
 		Assert.Equal(max, camera.position.y, 2);
+		scroll.OnPointerDown(new PointerEventData(EventSystem.current) { position = new Vector2(360, 0) });
+		scroll.OnDrag(new PointerEventData(EventSystem.current) { position = new Vector2(360, 1280) });
+		scroll.OnPointerUp(new PointerEventData(EventSystem.current) { position = new Vector2(360, 1280) });
+		EngineHost.Run(3);
+		Assert.Equal(min, camera.position.y, 2);
 	}
 
 	[Fact]
@@ -257,7 +263,7 @@ public class TowerUiTests
 		World.Tap(row);
 		Assert.Equal((0d, 1, 3), ((double)player.gold, buildFloor.currentLevel, player.GetTopFloor()));
 		Assert.Equal(Floor.Type.Normal, player.GetFloor(2).type);
-		Assert.Equal(3, player.GetUnits<Structure>(2).Count(s => s.type == StructureBase.Type.BuildButton));
+		Assert.Equal(3, player.GetUnits<Structure>(2).Where(s => s.type == StructureBase.Type.BuildButton).Select(s => s.x).Distinct().Count());
 		Assert.Equal(3, player.GetUnits<Devil>().Single().floor);
 		Assert.Equal(1, player.stackedFloorCount);
 	}
@@ -409,9 +415,18 @@ public class TowerUiTests
 	{
 		World.ToTower();
 		string saveKey = "SaveData" + Singleton<AccountManager>.Instance.account.id;
-		const string quit = "게임을 종료하시겠습니까?\n";
+		const string quit = "게임을 종료하시겠습니까?\n", reward = "다이아몬드 300개가 배달되었습니다.";
+		Assert.True(EngineHost.RunUntil(() => MsgBox(reward) != null, 20), "no login reward");
+		bool? answer = null;
+		OsMsgBox.ShowOkCancel("?", "", isOk => answer = isOk);
 		PressEscape();
-		MsgBox(quit).gameObject.tag = "PopupStack";
+		Assert.Equal((false, true), (answer, MsgBox(reward) != null));
+		PressEscape();
+		Assert.Equal((null, 300d), (MsgBox(reward), (double)World.Player.diamond));
+		Bottom.ShowSettingsPanel();
+		PressEscape();
+		Assert.False(Bottom.frontBoard.gameObject.activeSelf);
+		PressEscape();
 		PressEscape();
 		Assert.Null(MsgBox(quit));
 		Assert.Equal(0, DataManager.LoadData<Player>(saveKey).pauseTime);
@@ -423,21 +438,13 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void BackKeyGoesOnlyToTheTopPopupAndIsIgnoredWhenItCannotTakeIt()
+	public void BackKeyIsIgnoredWhenTheTopPopupCannotTakeIt()
 	{
-		World.ToTower();
-		var back = new GameObject("BackPopup") { tag = "PopupStack" };
-		int taps = 0;
-		back.AddComponent<Button>().onClick.AddListener(() => taps++);
-		back.AddComponent<BackButton>();
+		EconomyWorld.Tower();
+		Bottom.ShowSettingsPanel();
 		var plain = new GameObject("PlainPopup") { tag = "PopupStack" };
 		PressEscape();
-		Assert.Equal(0, taps);
-		Assert.Null(MsgBox("게임을 종료하시겠습니까?\n"));
-		UnityEngine.Object.Destroy(plain);
-		EngineHost.Step();
-		PressEscape();
-		Assert.Equal(1, taps);
+		Assert.True(Bottom.frontBoard.gameObject.activeSelf);
 		Assert.Null(MsgBox("게임을 종료하시겠습니까?\n"));
 	}
 

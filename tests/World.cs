@@ -80,13 +80,11 @@ static class World
 		Assert.True(EngineHost.RunUntil(() => Singleton<OsHttpManager>.Instance.requestQueue.Count == 0, 30), "server requests pending");
 	}
 
-	// Opens a bottom tab whose panel carries the list T, as the scene's panel would.
+	// Opens a bottom tab as its menu button does; returns the list the scene's tab panel carries.
 	public static T OpenTab<T>(int index) where T : Component
 	{
-		BottomPanel bottom = SceneSingleton<BottomPanel>.Instance;
-		T list = bottom.tabPanels[index].GetComponent<T>() ?? bottom.tabPanels[index].AddComponent<T>();
-		bottom.TouchedMenuButton(index);
-		return list;
+		SceneSingleton<BottomPanel>.Instance.TouchedMenuButton(index);
+		return UnityEngine.Object.FindObjectOfType<T>();
 	}
 
 	// A tap on a list row's confirm button: its EventTrigger's PointerUp callbacks, as the EventSystem sends them.
@@ -96,11 +94,10 @@ static class World
 			if (entry.eventID == EventTriggerType.PointerUp) entry.callback.Invoke(new PointerEventData(EventSystem.current));
 	}
 
-	// Every open message box; start-up boxes such as the attendance reward may be open too.
+	// Every open message box; start-up boxes such as the login reward may be open too.
 	public static IEnumerable<OsMsgBox> MsgBoxes()
 	{
-		return GameObject.FindGameObjectsWithTag("Untagged").Concat(GameObject.FindGameObjectsWithTag("PopupStack"))
-			.Where(g => g.name == "OsMsgBox(Clone)").Select(g => g.GetComponent<OsMsgBox>());
+		return GameObject.FindGameObjectsWithTag("PopupStack").Where(g => g.name == "OsMsgBox(Clone)").Select(g => g.GetComponent<OsMsgBox>());
 	}
 
 	public static Player Player { get { return SceneSingleton<DataManager>.Instance.player; } }

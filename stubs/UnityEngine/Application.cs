@@ -184,7 +184,11 @@ namespace UnityEngine
             if (typeof(T) == typeof(GameObject))
             {
                 GameObject go;
-                if (!cache.TryGetValue(path, out go) || !go) cache[path] = go = new GameObject(name) { depth = 0, asset = true };
+                if (!cache.TryGetValue(path, out go) || !go)
+                {
+                    cache[path] = go = new GameObject(name) { depth = 0, asset = true };
+                    EngineHost.prefabs.TryGetValue(path, out go.prefab);
+                }
                 o = go;
             }
             else if (typeof(T) == typeof(TextAsset))

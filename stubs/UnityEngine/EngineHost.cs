@@ -16,6 +16,7 @@ namespace UnityEngine
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<Object> pendingDestroy = new List<Object>();
         static readonly List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
+        internal static readonly Dictionary<string, Action<GameObject>> prefabs = new Dictionary<string, Action<GameObject>>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static string pendingLoad;
         static AsyncOperation pendingOp;
@@ -49,6 +50,9 @@ namespace UnityEngine
         }
 
         public static void RegisterScene(string name, Action build) { scenes.Add(new KeyValuePair<string, Action>(name, build)); }
+
+        // What a prefab holds that a placeholder can't know: build runs on each instance of Resources' placeholder for path, before its Awake.
+        public static void RegisterPrefab(string path, Action<GameObject> build) { prefabs[path] = build; }
 
         public static GameObject CreatePlaceholder(string name) { return GameObject.Placeholder(name, 0); }
 
@@ -149,6 +153,7 @@ namespace UnityEngine
             invokes.Clear();
             pendingDestroy.Clear();
             scenes.Clear();
+            prefabs.Clear();
             pendingLoad = null;
             pendingOp = null;
             frame = fixedStep = 0;
@@ -246,9 +251,17 @@ namespace UnityEngine
             else if (!mb.enabledFlag && mb.onEnabled) { mb.onEnabled = false; Send(mb, "OnDisable"); }
         }
 
-        internal static void HierarchyChanged(GameObject root, bool nowActive)
+        // A scene's root comes alive as in a scene load: the objects under it, which its fields point at, wake before it.
+        public static void ActivateSceneRoot(GameObject root)
         {
-            foreach (GameObject g in root.transform.Subtree().ToArray())
+            if (root.active) return;
+            root.active = true;
+            HierarchyChanged(root, true, true);
+        }
+
+        internal static void HierarchyChanged(GameObject root, bool nowActive, bool childrenFirst = false)
+        {
+            foreach (GameObject g in root.transform.Subtree(childrenFirst).ToArray())
                 foreach (MonoBehaviour mb in g.comps.OfType<MonoBehaviour>().ToArray())
                 {
                     if (mb.destroyed) continue;
@@ -291,6 +304,8 @@ namespace UnityEngine
             ((RectTransform)t).sizeDelta = ((RectTransform)st).sizeDelta;
             foreach (Component c in src.comps.Skip(1))
                 g.AddComponent(c.GetType(), !(c is Behaviour) || ((Behaviour)c).enabledFlag);
+            g.prefab = src.prefab;
+            g.prefab?.Invoke(g);
             if (src.depth < 0)
                 foreach (Transform child in st.children.ToArray()) CloneGameObject(child.go, t, "");
             g.active = src.active;

@@ -43,6 +43,7 @@ namespace UnityEngine
         internal readonly List<Component> comps = new List<Component>();
         internal bool active = true, keep, asset;
         internal int depth = -1; // placeholder depth; -1 = a plain object the game made
+        internal Action<GameObject> prefab; // the content of the prefab this placeholder is an asset or instance of
         public string tag { get; set; } = "Untagged";
         public Transform transform { get; private set; }
         public GameObject gameObject { get { return this; } }
@@ -85,6 +86,8 @@ namespace UnityEngine
             comps.Add(c);
             if (!enable) ((Behaviour)c).enabledFlag = false;
             if (depth >= 0) Placeholders.Fill(c, this);
+            // The art the editor assigned is missing: a placeholder's sprite is a blank one.
+            if (depth >= 0 && c is SpriteRenderer renderer) renderer.sprite = new Sprite { name = name };
             var mb = c as MonoBehaviour;
             if (mb != null && activeInHierarchy) EngineHost.Wake(mb);
             return c;
@@ -193,11 +196,12 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
-        internal IEnumerable<GameObject> Subtree()
+        internal IEnumerable<GameObject> Subtree(bool childrenFirst = false)
         {
-            yield return go;
+            if (!childrenFirst) yield return go;
             foreach (Transform c in children.ToArray())
-                foreach (GameObject g in c.Subtree()) yield return g;
+                foreach (GameObject g in c.Subtree(childrenFirst)) yield return g;
+            if (childrenFirst) yield return go;
         }
 
         public Vector3 position
