@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Datas;
 using UnityEngine;
 using Xunit;
@@ -12,13 +13,10 @@ public class TowerLifeTests
 	static HeroSprite FirstHero()
 	{
 		Assert.True(EngineHost.RunUntil(() => World.Player.GetUnits<Hero>().Count > 0, 10), "no hero came");
-		return (HeroSprite)World.Player.GetUnits<Hero>()[0].sprite;
-	}
-
-	static Collider2D Tagged(Component c, string tag)
-	{
-		c.gameObject.tag = tag;
-		return c.GetComponent<Collider2D>();
+		Hero hero = World.Player.GetUnits<Hero>()[0];
+		// A hero with mana may start a spell at random each second, and only an animation event would end it: none fires here.
+		hero.mp = 0;
+		return (HeroSprite)hero.sprite;
 	}
 
 	// The hero walks into the far wall of each floor as the physics would report it.
@@ -66,11 +64,11 @@ public class TowerLifeTests
 		Climb(hs, 1);
 		MonsterSprite ms = Place("1", 1, hero.x + 1);
 		double monsterHp = ms.monster.hp;
-		hs.OnTriggerEnter2D(Tagged(ms, "Monster"));
+		hs.OnTriggerEnter2D(ms.myCollider2D);
 		Assert.True(ms.monster.hp < monsterHp);
 		double gold = p.gold, exp = p.honorExp, dieGold = hero.GetDieGoldWithFloor(), dieExp = hero.GetDieExpWithFloor();
 		hero.hp = 0.001;
-		ms.OnTriggerEnter2D(Tagged(hs, "Hero"));
+		ms.OnTriggerEnter2D(hs.myCollider2D);
 		EngineHost.Run(1);
 		Assert.Equal(gold + dieGold, p.gold, 6);
 		Assert.Equal(exp + dieExp, p.honorExp, 6);
@@ -118,8 +116,8 @@ public class TowerLifeTests
 		Assert.Equal(hp, (double)hero.hp);
 		hero.status = Creature.Status.Walk;
 		MonsterSprite building = Place("1", 1, hero.x + 1, false);
-		hs.OnTriggerEnter2D(Tagged(building, "Monster"));
-		building.OnTriggerEnter2D(Tagged(hs, "Hero"));
+		hs.OnTriggerEnter2D(building.myCollider2D);
+		building.OnTriggerEnter2D(hs.myCollider2D);
 		Assert.Equal(building.monster.hpMax, building.monster.hp);
 		Assert.Equal(hp, (double)hero.hp);
 		double dieGold = hero.GetDieGoldWithFloor();
@@ -147,6 +145,9 @@ public class TowerLifeTests
 		gate.UpdateFromBase();
 		Assert.Equal(11, gate.usagePrice, 6);
 		var gs = (StructureSprite)gate.sprite;
+		// Meeting the gate puts the hero behind it.
+		hs.OnTriggerEnter2D(gs.GetComponent<Collider2D>());
+		Assert.Equal(4, hs.transform.position.z);
 		Seat(hs, gs, Hero.Desire.Food);
 		Assert.True(EngineHost.RunUntil(() => hs.isWaitingAnimation, 10), "hero never paid at the gate");
 		hs.EndSeatEvent();
@@ -201,6 +202,27 @@ public class TowerLifeTests
 		Assert.Equal(0, ss.structure.totalUse);
 	}
 
+	// A trap's success makes the hero a trigger: leaving its floor from below drops it, mirrored, onto the floor
+	// under it, and landing there from above turns its collisions back on.
+	[Fact]
+	public void TrappedHeroFallsThroughItsFloorAndLandsOnTheOneBelow()
+	{
+		World.ToTower();
+		HeroSprite hs = FirstHero();
+		Climb(hs, 1);
+		float x = hs.hero.x;
+		Collider2D floor1 = World.Player.GetFloor(1).sprite.GetComponent<Collider2D>(), floor0 = Wm.floor0.GetComponent<Collider2D>();
+		hs.myCollider2D.isTrigger = true;
+		hs.transform.position = floor1.transform.position - new Vector3(0, 1, 0);
+		typeof(HeroSprite).GetMethod("OnTriggerExit2D", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hs, new object[] { floor1 });
+		Assert.Equal((0, -x, false), (hs.hero.floor, hs.hero.x, hs.myCollider2D.isTrigger));
+		hs.myCollider2D.isTrigger = true;
+		hs.hero.y = 1;
+		hs.transform.position = floor0.transform.position + new Vector3(0, 1, 0);
+		hs.OnTriggerEnter2D(floor0);
+		Assert.Equal((0f, false), (hs.hero.y, hs.myCollider2D.isTrigger));
+	}
+
 	[Fact]
 	public void CanFollowTakesOnlyHeroesBehindTheLastFollowerWithinCapacity()
 	{
@@ -234,12 +256,12 @@ public class TowerLifeTests
 		MonsterSprite ms = Place("1", 1, hero.x + 1);
 		Monster monster = ms.monster;
 		double hp = hero.hp;
-		ms.OnTriggerEnter2D(Tagged(hs, "Hero"));
+		ms.OnTriggerEnter2D(hs.myCollider2D);
 		Assert.Equal(hp - monster.GetAttack(), hero.hp, 6);
 		for (int i = 0; i < 400 && monster.stealTreasureKey == 0; i++)
 		{
 			monster.hp = monster.hpMax;
-			hs.OnTriggerEnter2D(Tagged(ms, "Monster"));
+			hs.OnTriggerEnter2D(ms.myCollider2D);
 		}
 		Assert.Equal(1, monster.stealTreasureKey);
 		monster.hp = monster.hpMax / 2;
@@ -248,7 +270,7 @@ public class TowerLifeTests
 		Assert.Equal(1d, (double)p.treasureKey);
 		Assert.True(monster.hp > monster.hpMax / 2);
 		monster.hp = 0.001;
-		hs.OnTriggerEnter2D(Tagged(ms, "Monster"));
+		hs.OnTriggerEnter2D(ms.myCollider2D);
 		EngineHost.Step();
 		Assert.Equal(Creature.Status.Dead, monster.status);
 		Assert.True(EngineHost.RunUntil(() => monster.status == Creature.Status.Idle, 11), "monster never revived");
@@ -325,11 +347,11 @@ public class TowerLifeTests
 		GameObject smoke = devil.poisonSmoke.gameObject;
 		Assert.True(EngineHost.RunUntil(() => !smoke.activeSelf, 5), "smoke never cleared");
 		Assert.True(EngineHost.RunUntil(() => GameObject.Find("Lightning") != null, 60), "no lightning");
-		hs.OnTriggerEnter2D(Tagged(GameObject.Find("Lightning").transform, "Lightning"));
+		hs.OnTriggerEnter2D(GameObject.Find("Lightning").GetComponent<Collider2D>());
 		Assert.Equal(1000 - devil.monster.GetAttack() * 0.5, hero.hp, 6);
 		Assert.True(EngineHost.RunUntil(() => smoke.activeSelf, 60), "no poison smoke");
 		double hp = hero.hp;
-		hs.OnTriggerEnter2D(Tagged(devil.poisonSmoke, "PoisonSmoke"));
+		hs.OnTriggerEnter2D(devil.poisonSmoke.boxCollider2D);
 		Assert.Equal(hp * 0.75, hero.hp, 6);
 		Assert.True(EngineHost.RunUntil(() => devil.monster.isPlay(), 40), "devil never ready");
 		p.reputation = 50;
@@ -337,7 +359,7 @@ public class TowerLifeTests
 		hero.attack = 1e9;
 		hero.x = devil.monster.x - 1;
 		hero.status = Creature.Status.Walk;
-		hs.OnTriggerEnter2D(Tagged(devil, "Monster"));
+		hs.OnTriggerEnter2D(devil.myCollider2D);
 		Assert.Equal(0, p.reputation);
 		Assert.Equal(5 - p.nextHonorExp / 5, p.honorExp, 6);
 		Assert.Equal("마왕이 당했습니다!", SceneSingleton<TopPanel>.Instance.toastBanner.titleText.text);
@@ -355,7 +377,7 @@ public class TowerLifeTests
 		UpgradeBase.GetUpgradeBase("DevilPet").LevelUp(20);
 		var pet = (PetSprite)p.FindMonsterWithId(MonsterBase.PetId).sprite;
 		Assert.Equal(2, pet.monster.floor);
-		Collider2D heroCollider = Tagged(hs, "Hero");
+		Collider2D heroCollider = hs.myCollider2D;
 		for (int i = 0; i < 60 && pet.monster.stealTreasureKey == 0; i++)
 		{
 			pet.StartWalk();
@@ -366,6 +388,10 @@ public class TowerLifeTests
 		Assert.Equal(20, pet.monster.stealTreasureKey);
 		pet.StartWalk();
 		Assert.Equal(pet.maxSpeed, pet.monster.moveMaxSpeed);
+		// A working pet tree turns the pet back.
+		int direction = pet.monster.direction;
+		pet.OnTriggerEnter2D(Build("PetTree", 2, pet.monster.x + 1).GetComponent<Collider2D>());
+		Assert.Equal(-direction, pet.monster.direction);
 
 		UpgradeBase.GetUpgradeBase("DevilFlyPet").LevelUp();
 		var fly = (FlyPetSprite)p.FindMonsterWithId(MonsterBase.FlyPetId).sprite;
@@ -380,7 +406,7 @@ public class TowerLifeTests
 		ice.OnTriggerStay2D(heroCollider);
 		Assert.Equal(0, ice.monster.moveMaxSpeed);
 		ice.StartIce();
-		Collider2D iceSmoke = Tagged(GameObject.Find("IceSmoke").transform, "IceSmoke");
+		Collider2D iceSmoke = GameObject.Find("IceSmoke").GetComponent<Collider2D>();
 		for (int i = 0; i < 100 && !hero.IsBuff(HeroBase.BuffType.Freeze); i++)
 		{
 			hs.OnTriggerEnter2D(iceSmoke);

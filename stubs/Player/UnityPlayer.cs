@@ -47,6 +47,13 @@ public static class UnityPlayer
 			});
 		}
 		EngineHost.RegisterPrefab("Prefabs/UI/OsMsgBox", BuildMsgBox);
+		// The tags the collision handlers read, by the component each one then takes (HeroSprite, MonsterSprite, the pets).
+		EngineHost.RegisterPrefab("Prefabs/Hero", go => go.tag = "Hero");
+		EngineHost.RegisterPrefab("Prefabs/Monster", go => go.tag = "Monster");
+		EngineHost.RegisterPrefab("Prefabs/Floor", go => go.tag = "Floor");
+		EngineHost.RegisterPrefab("Prefabs/Structure/", go => go.tag = "Structure");
+		EngineHost.RegisterPrefab("Lightning", go => go.tag = "Lightning");
+		EngineHost.RegisterPrefab("IceSmoke", go => go.tag = "IceSmoke");
 	}
 
 	// What the tower scene's file holds and a placeholder can't know (see "Scenes" in PLAN).
@@ -85,6 +92,13 @@ public static class UnityPlayer
 		// The monster popup's title is the Text of its remove button.
 		MonsterPopupUI popup = roots.OfType<TowerCanvas>().Single().monsterPopupUI;
 		popup.buttonTitle = popup.transform.Find("Back/Button/Text").GetComponent<Text>();
+		// The tower's own devil, floors and gate carry the tags of their prefabs (the gate by its name, HeroSprite); the devil's smoke collider is PoisonSmoke.
+		WorldManager world = roots.OfType<WorldManager>().Single();
+		world.devilSprite.tag = "Monster";
+		world.floor0.tag = world.floorDevil.tag = "Floor";
+		world.towerGateSprite.tag = "Structure";
+		world.towerGateSprite.name = "TowerGate";
+		world.devilSprite.poisonSmoke.boxCollider2D.tag = "PoisonSmoke";
 	}
 
 	static Component AddComponent(GameObject go, Type type)

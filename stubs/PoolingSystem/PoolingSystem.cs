@@ -1,5 +1,5 @@
 // Stand-in for the PoolingSystem asset (InstantiateAPS/DestroyAPS): reuses an inactive pooled object of the
-// asked name, or makes a placeholder of that name; either is returned active.
+// asked name, or makes a placeholder of that name (through the prefab hook of that name); either is returned active.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -32,7 +32,11 @@ public class PoolingSystem : MonoBehaviour
 				list.RemoveAt(list.Count - 1);
 			}
 		}
-		if (item == null) item = EngineHost.CreatePlaceholder(itemType);
+		if (item == null)
+		{
+			item = EngineHost.CreatePlaceholder(itemType);
+			EngineHost.Prefab(itemType)?.Invoke(item);
+		}
 		item.SetActive(true);
 		return item;
 	}

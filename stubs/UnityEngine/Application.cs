@@ -186,8 +186,7 @@ namespace UnityEngine
                 GameObject go;
                 if (!cache.TryGetValue(path, out go) || !go)
                 {
-                    cache[path] = go = new GameObject(name) { depth = 0, asset = true };
-                    EngineHost.prefabs.TryGetValue(path, out go.prefab);
+                    cache[path] = go = new GameObject(name) { depth = 0, asset = true, prefab = EngineHost.Prefab(path) };
                 }
                 o = go;
             }

@@ -52,7 +52,14 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build) { scenes.Add(new KeyValuePair<string, Action>(name, build)); }
 
         // What a prefab holds that a placeholder can't know: build runs on each instance of Resources' placeholder for path, before its Awake.
+        // A path ending in '/' stands for every prefab in that folder; a pooled item's name is its path.
         public static void RegisterPrefab(string path, Action<GameObject> build) { prefabs[path] = build; }
+
+        internal static Action<GameObject> Prefab(string path)
+        {
+            Action<GameObject> build;
+            return prefabs.TryGetValue(path, out build) || prefabs.TryGetValue(path.Substring(0, path.LastIndexOf('/') + 1), out build) ? build : null;
+        }
 
         public static GameObject CreatePlaceholder(string name) { return GameObject.Placeholder(name, 0); }
 
