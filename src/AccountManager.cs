@@ -117,10 +117,12 @@ public class AccountManager : Singleton<AccountManager>
 		// Drops pending requests before sending the login.
 		Singleton<OsHttpManager>.Instance.CancelAll();
 		Singleton<OsHttpManager>.Instance.Request(GameManager.GetServerUrl() + "login.json", new Dictionary<string, object>() { { "account", account } }, networkData => {
-			// Codes 101 and 300 to 302 ask for Google sign-in again, and codes 1 to 99 end here.
-			// Any other nonzero code falls through to the cached login below.
+			// Codes 101 and 300 to 302 ask for Google sign-in again, and codes 1 to 99 end here;
+			// each closes the loading panel first. Any other nonzero code falls through to the
+			// cached login below.
 			if (networkData.errorCode == 101)
 			{
+				PrefabSingleton<LodingPanel>.Instance.EndProcess();
 				OsMsgBox.Show("플레이 하셨던 계정이 있습니다. 사용하셨던 구글아이디로 로그인 해주세요.", "알림", isOk =>
 				{
 					ReLogin();
@@ -129,6 +131,7 @@ public class AccountManager : Singleton<AccountManager>
 			}
 			else if (networkData.errorCode >= 300 && networkData.errorCode <= 302) // 계정 인증 실패
 			{
+				PrefabSingleton<LodingPanel>.Instance.EndProcess();
 				OsMsgBox.Show("구글 로그인 정보가 만료되어 재 로그인이 필요합니다.", "알림", isOk =>
 				{
 					ReLogin();
@@ -137,6 +140,7 @@ public class AccountManager : Singleton<AccountManager>
 			}
 			else if(0 < networkData.errorCode && networkData.errorCode < 100)
 			{
+				PrefabSingleton<LodingPanel>.Instance.EndProcess();
 				return;
 			}
 

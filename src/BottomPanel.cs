@@ -186,6 +186,8 @@ public class BottomPanel : SceneSingleton<BottomPanel>
 
     public void ShowMenu(int index)
     {
+        // The hero book is closed first, so the front board closes instead of going back to settings.
+        herosBookPanel.gameObject.SetActive(false);
         CloseFrontBoard();
         CloseFrontOverBoard();
 

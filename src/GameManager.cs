@@ -156,13 +156,14 @@ public class GameManager : Singleton<GameManager>
 
     public void DetectedHack(string notice = "비정상적인 플레이나 프로그램이 감지되었습니다")
     {
+        // Counted at once, since the app quits in three seconds whether or not OK is pressed.
+        if (isInPlay)
+        {
+            DataManager.Instance.player.detectedHack++;
+        }
         Invoke("QuitApplication", 3);
 
         OsMsgBox.Show(notice, "오류", isOk => {
-            if (isInPlay)
-            {
-                DataManager.Instance.player.detectedHack++;
-            }
             QuitApplication();
         }, "확인", null);
     }

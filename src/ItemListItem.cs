@@ -50,8 +50,8 @@ public class ItemListItem : ListItem
 
 	/// <summary>
 	/// The affordability check runs before LevelUp, so it sets interactability against the old
-	/// price. The base call afterwards then refreshes the data and the button state for the new
-	/// level.
+	/// price, and only an affordable level is bought and paid. The base call afterwards then
+	/// refreshes the data and the button state for the new level.
 	/// </summary>
 	public override void TouchedConfirmButton()
 	{
@@ -74,8 +74,8 @@ public class ItemListItem : ListItem
 			SetConfirmButtonInteractable(price <= SceneSingleton<DataManager>.Instance.player.honor);
 		}
 
-		// LevelUp runs no matter what the affordability branch decided above.
-		upgradeBase.LevelUp();
+		if (confirmButton.interactable)
+			upgradeBase.LevelUp(1, false);
 		base.TouchedConfirmButton();
 	}
 

@@ -222,6 +222,10 @@ public class OsHttpManager : Singleton<OsHttpManager> {
 
                 requestInfo.www.Dispose();
             }
+            else {
+                // A cancelled request ends here, with no reply to hand on.
+                yield break;
+            }
         }
 
         // An errorCode of 0 means success.

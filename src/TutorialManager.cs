@@ -257,6 +257,9 @@ public class TutorialManager : SceneSingleton<TutorialManager>, IPressedBackKey 
             // If the target is hidden, the whole scenario ends instead of pointing at nothing.
             if (this.targetRectTransform.gameObject.activeSelf == false)
             {
+                this.isTutorialMode = false;
+                this.messageBoxPanel.SetActive(false);
+                this.arrowPanel.SetActive(false);
                 this.CompleteScenario();
             }
             else

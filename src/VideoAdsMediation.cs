@@ -69,6 +69,8 @@ public class VideoAdsMediation : Singleton<VideoAdsMediation> {
         else
         {
             Debug.LogWarning("V4VC FAILED!");
+			this.completed(false);
+			this.completed = null;
         }
     }
 		
@@ -85,8 +87,13 @@ public class VideoAdsMediation : Singleton<VideoAdsMediation> {
 				// 동영상 시청이 성공되면
 				if (showResult == ShowResult.Finished)
 				{
-					// Only a finished view pays out; a skipped or failed view never calls back.
+					// Only a finished view pays out; a skipped or failed view calls back false.
 					completed(true);
+					this.completed = null;
+				}
+				else
+				{
+					completed(false);
 					this.completed = null;
 				}
 			};

@@ -258,6 +258,21 @@ public class ServerTests
 	}
 
 	[Fact]
+	public void LoadKeepsALegendShrunkenHerosStatsAndWounds()
+	{
+		World.ToTower();
+		Settle();
+		var hero = new Hero("1", 1, true);
+		hero.MakeMini();
+		hero.hp = 1;
+		World.Player.units.Add(hero);
+		Func<Hero, double[]> stats = h => new double[] { h.hp, h.hpMax, h.mpMax, h.attack, h.gold, h.miniCount };
+		double[] saved = stats(hero);
+		Reload(Save(1, 1), null);
+		Assert.Equal(saved, stats(World.Player.GetUnits<Hero>().Single()));
+	}
+
+	[Fact]
 	public void OsHttpManagerActsOnServerNoticeCodes()
 	{
 		World.ToTower();
@@ -422,6 +437,7 @@ public class ServerTests
 			Press(Box("플레이 하셨던 계정이 있습니다. 사용하셨던 구글아이디로 로그인 해주세요."));
 			Box("플레이 하셨던 계정이 있습니다.");
 			Assert.False(Singleton<AccountManager>.Instance.isLogin);
+			Assert.False(PrefabSingleton<LodingPanel>.Instance.gameObject.activeSelf);
 		}
 	}
 

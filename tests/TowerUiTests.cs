@@ -142,6 +142,7 @@ public class TowerUiTests
 		Assert.True(canvas.monsterPopupUI.buttonTitle.transform.parent.gameObject.activeSelf);
 		canvas.monsterPopupUI.TouchedDestroyButtonEvent();
 		Assert.DoesNotContain(monster, player.units);
+		Assert.DoesNotContain(Player.UpdatedMonsterLevelEvent.GetInvocationList(), handler => handler.Target == monster);
 		Assert.Contains(player.GetUnits<Structure>(1), s => s.type == StructureBase.Type.BuildButton && s.x == 2f);
 		Assert.False(canvas.monsterPopupUI.gameObject.activeSelf);
 
@@ -248,6 +249,10 @@ public class TowerUiTests
 		player.AddTreasure(1e9, Player.Treasure.Gold);
 		Assert.Equal("잠금해제", slime.incrementText.text);
 		Assert.False(slime.confirmButton.interactable);
+
+		MonsterBase devil = MonsterBase.GetMonsterBase(MonsterBase.DevilId);
+		World.Tap(Row<MonsterListItem>(World.OpenTab<DevilList>(0), devil));
+		Assert.Equal((2L, 2L), (devil.currentLevel, player.GetQuestValue(QuestBase.KeyName.Devil)));
 	}
 
 	[Fact]

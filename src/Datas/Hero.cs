@@ -78,9 +78,23 @@ namespace Datas
 		}
 
 
+		/// <summary>
+		/// The base stats are taken again, then the legend and mini changes; the saved hp and mp
+		/// stay.
+		/// </summary>
 		public override void PerformLoad()
 		{
+			double savedHp = hp;
+			float savedMp = mp;
+			int savedMiniCount = miniCount;
 			UpdateFromBase();
+			if (isLegend)
+				MakeLegend();
+			miniCount = 0;
+			for (int i = 0; i < savedMiniCount; i++)
+				MakeMini();
+			hp = savedHp;
+			mp = savedMp;
 
 			for (int i = this.remainBuffDelays.Count; i < Enum.GetNames(typeof(HeroBase.BuffType)).Length; i++)
 			{

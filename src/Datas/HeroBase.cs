@@ -185,9 +185,9 @@ namespace Datas
             }
 
             int sumRand = 0;
-            // The integer Range excludes its max. With rates 30 and 70 the roll is 1..99: rolls up
+            // The integer Range excludes its max. With rates 30 and 70 the roll is 1..100: rolls up
             // to 30 pick the first hero, the rest the second.
-            int curHeroRand = UnityEngine.Random.Range(1, appearanceRandSum);
+            int curHeroRand = UnityEngine.Random.Range(1, appearanceRandSum + 1);
             foreach (var heroBase in waitingHeros.Values)
             {
                 sumRand += heroBase.appearanceRand;

@@ -56,6 +56,16 @@ namespace Datas
 			Player.UpdatedUpgardeLevelEvent -= UpdatedUpgardeLevelEvent;
 		}
 
+		/// <summary>
+		/// Unsubscribes from the static Player events when the monster is taken out of the tower,
+		/// so they no longer keep it.
+		/// </summary>
+		public void Release()
+		{
+			Player.UpdatedMonsterLevelEvent -= UpdatedMonsterLevel;
+			Player.UpdatedUpgardeLevelEvent -= UpdatedUpgardeLevelEvent;
+		}
+
 		private void UpdatedMonsterLevel(string monsterId, long value)
 		{
 			if (monsterId == this.monsterId)

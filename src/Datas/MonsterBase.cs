@@ -83,18 +83,18 @@ namespace Datas
         }
 
         /// <summary>
-        /// Gold is deducted as a negative treasure amount, once per added level.
+        /// Gold is deducted as a negative treasure amount, once per added level at that level's price.
         /// </summary>
         public void LevelUp(int addValue)
         {
             for (int i = 0; i < addValue; i++)
             {
-                DataManager.Instance.player.AddTreasure(-GetLvUpPrice(), Player.Treasure.Gold);
+                DataManager.Instance.player.AddTreasure(-GetLvUpPrice(currentLevel + 1 + i), Player.Treasure.Gold);
             }
 
             if (type == Type.Devil)
             {
-                DataManager.Instance.player.SetQuestValue(QuestBase.KeyName.Devil, currentLevel);
+                DataManager.Instance.player.SetQuestValue(QuestBase.KeyName.Devil, currentLevel + addValue);
             }
 
             DataManager.Instance.player.AddMonsterLevel(monsterId, addValue);

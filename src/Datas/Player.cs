@@ -413,6 +413,8 @@ namespace Datas
 		{
 			if (units.Remove(unit))
 			{
+				if (unit is Monster)
+					((Monster)unit).Release();
 				UpdatedUnitEvent(unit);
 			}
 		}
