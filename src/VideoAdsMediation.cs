@@ -62,16 +62,14 @@ public class VideoAdsMediation : Singleton<VideoAdsMediation> {
         if (success)
         {
             Debug.Log("V4VC SUCCESS: name = " + name + ", amount = " + amount);
-			// The reward callback is cleared after use so a repeated result cannot pay out twice.
-			this.completed(true);
-			this.completed = null;
         }
         else
         {
             Debug.LogWarning("V4VC FAILED!");
-			this.completed(false);
-			this.completed = null;
         }
+		// The callback is cleared after use so a repeated result cannot pay out twice.
+		this.completed(success);
+		this.completed = null;
     }
 		
 	public void Play(Action<bool> completed) {
@@ -85,17 +83,9 @@ public class VideoAdsMediation : Singleton<VideoAdsMediation> {
 			options.resultCallback = delegate (ShowResult showResult)
 			{
 				// 동영상 시청이 성공되면
-				if (showResult == ShowResult.Finished)
-				{
-					// Only a finished view pays out; a skipped or failed view calls back false.
-					completed(true);
-					this.completed = null;
-				}
-				else
-				{
-					completed(false);
-					this.completed = null;
-				}
+				// Only a finished view pays out; a skipped or failed view calls back false.
+				completed(showResult == ShowResult.Finished);
+				this.completed = null;
 			};
 			Advertisement.Show("rewardedVideo", options);
 

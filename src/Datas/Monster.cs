@@ -52,8 +52,7 @@ namespace Datas
 		/// </summary>
 		~Monster()
 		{
-			Player.UpdatedMonsterLevelEvent -= UpdatedMonsterLevel;
-			Player.UpdatedUpgardeLevelEvent -= UpdatedUpgardeLevelEvent;
+			Release();
 		}
 
 		/// <summary>
