@@ -14,7 +14,7 @@ public class EconomyTests
 	const string Sku = "com.example.tower.";
 
 	[Fact]
-	public void Job17_BuyingItemsWithDiamondsCreatesTheFlyPetAndPaysGold()
+	public void BuyingItemsWithDiamondsCreatesTheFlyPetAndPaysGold()
 	{
 		Player p = EconomyWorld.Tower();
 		ItemList items = World.OpenTab<ItemList>(4);
@@ -41,7 +41,7 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void Job20_TreasureBoxUpgradeSpendsKeysAndRaisesTheGateFee()
+	public void TreasureBoxUpgradeSpendsKeysAndRaisesTheGateFee()
 	{
 		Player p = EconomyWorld.Tower();
 		TreasureBoxList list = World.OpenTab<TreasureBoxList>(3);
@@ -57,7 +57,7 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void Job21_RebirthPaysKeysAndStartsANewRunThatKeepsKeysDiamondsAndKeyUpgrades()
+	public void RebirthPaysKeysAndStartsANewRunThatKeepsKeysDiamondsAndKeyUpgrades()
 	{
 		Player p = EconomyWorld.Tower();
 		p.honor = 150;
@@ -95,7 +95,7 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void Job22_QuestDoneShowsAToastAndTheRowTapPaysTheReward()
+	public void QuestDoneShowsAToastAndTheRowTapPaysTheReward()
 	{
 		Player p = EconomyWorld.Tower();
 		QuestList list = World.OpenTab<QuestList>(2);
@@ -112,7 +112,7 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void Job23_Honor100ShowsTheToastAndGivesTheWallRemodelingGift()
+	public void Honor100ShowsTheToastAndGivesTheWallRemodelingGift()
 	{
 		Player p = EconomyWorld.Tower();
 		p.honor = 99;
@@ -127,7 +127,7 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void Job26_StorePurchaseIsRefusedUnpaidAndDeliversDiamondsOncePaid()
+	public void StorePurchaseIsRefusedUnpaidAndDeliversDiamondsOncePaid()
 	{
 		Player p = EconomyWorld.Tower();
 		StoreList store = World.OpenTab<StoreList>(5);
@@ -146,7 +146,7 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void Job27_BeginnerPackOfferedAtHonor80DeliversBuffPetAndDiamondsOncePaid()
+	public void BeginnerPackOfferedAtHonor80DeliversBuffPetAndDiamondsOncePaid()
 	{
 		Player p = EconomyWorld.Tower();
 		BottomPanel bottom = SceneSingleton<BottomPanel>.Instance;
@@ -171,7 +171,7 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void Job28_VideoRewardWithoutAnAdSaysTheVideoIsNotReadyAndGivesNothing()
+	public void VideoRewardWithoutAnAdSaysTheVideoIsNotReadyAndGivesNothing()
 	{
 		Player p = EconomyWorld.Tower();
 		StoreList store = World.OpenTab<StoreList>(5);
@@ -182,7 +182,7 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void Job29_OfferwallRowOpensTheOfferwallAndItsClosingDeliversNothingNew()
+	public void OfferwallRowOpensTheOfferwallAndItsClosingDeliversNothingNew()
 	{
 		Player p = EconomyWorld.Tower();
 		StoreList store = World.OpenTab<StoreList>(5);

@@ -25,7 +25,7 @@ public class ServerTests
 	static string Today { get { return DateTime.Now.ToString("yyyyMMdd"); } }
 
 	[Fact]
-	public void Job01_StartUpLogsInAndLoadsTheTowerScene()
+	public void StartUpLogsInAndLoadsTheTowerScene()
 	{
 		World.ToTower();
 		Assert.Equal(1L, (long)Account.id);
@@ -38,7 +38,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job01_FailedSignInOffersGuestPlay()
+	public void FailedSignInOffersGuestPlay()
 	{
 		World.Boot();
 		typeof(Social).GetProperty("localUser").SetValue(null, new NoSignIn());
@@ -50,7 +50,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job02_FirstStartMakesANewGameAndDrawsIt()
+	public void FirstStartMakesANewGameAndDrawsIt()
 	{
 		World.ToTower();
 		Player player = World.Player;
@@ -62,7 +62,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job03_SaveKeepsLocalAndServerCopies()
+	public void SaveKeepsLocalAndServerCopies()
 	{
 		World.ToTower();
 		Settle();
@@ -74,7 +74,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job30_LoginRewardIsDeliveredOnOk()
+	public void LoginRewardIsDeliveredOnOk()
 	{
 		World.ToTower();
 		Assert.NotEqual(0, (int)Account.rewardDiamond);
@@ -88,7 +88,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job31_CouponDeliversDiamonds()
+	public void CouponDeliversDiamonds()
 	{
 		World.ToTower();
 		Settle();
@@ -99,7 +99,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job32_AttendancePaysTheDayRewardWhenOpened()
+	public void AttendancePaysTheDayRewardWhenOpened()
 	{
 		World.ToTower();
 		Settle();
@@ -122,7 +122,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job36_PushNoticeShowsOnResumeAndOpensItsUrl()
+	public void PushNoticeShowsOnResumeAndOpensItsUrl()
 	{
 		World.ToTower();
 		Settle();
@@ -137,7 +137,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job39_PauseSavesAndResumeAddsTimeAwayToNonLifeResearch()
+	public void PauseSavesAndResumeAddsTimeAwayToNonLifeResearch()
 	{
 		World.ToTower();
 		Settle();
@@ -164,7 +164,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job40_ServerNoticeHoldsTheQueueUntilClosed()
+	public void ServerNoticeHoldsTheQueueUntilClosed()
 	{
 		World.ToTower();
 		Settle();
@@ -185,7 +185,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job41_HackToolFoundForcesQuit()
+	public void HackToolFoundForcesQuit()
 	{
 		World.ToTower();
 		Settle();
@@ -204,7 +204,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void Job42_ServerDebugFlagShowsTheDebugPanelWhoseButtonsGrantAndRestart()
+	public void ServerDebugFlagShowsTheDebugPanelWhoseButtonsGrantAndRestart()
 	{
 		World.ToTower(serverData: "{ \"debugAccounts\": [1] }");
 		Settle();

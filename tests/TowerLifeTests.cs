@@ -53,7 +53,7 @@ public class TowerLifeTests
 	}
 
 	[Fact]
-	public void Job04_HeroSpawnsClimbsFightsAndDiesForGoldAndHonor()
+	public void HeroSpawnsClimbsFightsAndDiesForGoldAndHonor()
 	{
 		World.ToTower();
 		Player p = World.Player;
@@ -80,7 +80,7 @@ public class TowerLifeTests
 	}
 
 	[Fact]
-	public void Job04_HeroEscapingTheTopCostsReputationAndHonorAndLetsTheNextOneIn()
+	public void HeroEscapingTheTopCostsReputationAndHonorAndLetsTheNextOneIn()
 	{
 		World.ToTower();
 		Player p = World.Player;
@@ -134,7 +134,7 @@ public class TowerLifeTests
 	}
 
 	[Fact]
-	public void Job05_HeroQueuesUsesAFacilityAndPays()
+	public void HeroQueuesUsesAFacilityAndPays()
 	{
 		World.ToTower();
 		Player p = World.Player;
@@ -246,7 +246,7 @@ public class TowerLifeTests
 	}
 
 	[Fact]
-	public void Job06_MonsterHitsHeroesStealsKeysHealsAndRevives()
+	public void MonsterHitsHeroesStealsKeysHealsAndRevives()
 	{
 		World.ToTower();
 		Player p = World.Player;
@@ -333,7 +333,7 @@ public class TowerLifeTests
 	}
 
 	[Fact]
-	public void Job07_DevilCastsLightningAndPoisonAndItsDeathCostsReputationAndHonor()
+	public void DevilCastsLightningAndPoisonAndItsDeathCostsReputationAndHonor()
 	{
 		World.ToTower();
 		Player p = World.Player;
@@ -368,7 +368,7 @@ public class TowerLifeTests
 	}
 
 	[Fact]
-	public void Job18_PetsStealKeysAndGoldAndFreezeHeroes()
+	public void PetsStealKeysAndGoldAndFreezeHeroes()
 	{
 		World.ToTower();
 		Player p = World.Player;
@@ -418,7 +418,7 @@ public class TowerLifeTests
 	}
 
 	[Fact]
-	public void Job19_TappingTheTreasureDeerGivesDiamondsUntilItLeaves()
+	public void TappingTheTreasureDeerGivesDiamondsUntilItLeaves()
 	{
 		World.ToTower();
 		Player p = World.Player;
@@ -439,7 +439,7 @@ public class TowerLifeTests
 	}
 
 	[Fact]
-	public void Job24_FullReputationDoublesHonorThenDrains()
+	public void FullReputationDoublesHonorThenDrains()
 	{
 		World.ToTower();
 		Player p = World.Player;
@@ -497,7 +497,7 @@ public class TowerLifeTests
 	}
 
 	[Fact]
-	public void Job25_BuffSetRunsDownThreeTimersAndDoublesKeysAndReputation()
+	public void BuffSetRunsDownThreeTimersAndDoublesKeysAndReputation()
 	{
 		World.ToTower();
 		Player p = World.Player;

@@ -79,7 +79,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job08_BuildButtonLeftHalfPlacesAMonsterThatThenBuilds()
+	public void BuildButtonLeftHalfPlacesAMonsterThatThenBuilds()
 	{
 		World.ToTower();
 		Player player = World.Player;
@@ -105,7 +105,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job09_BuildButtonRightHalfBuildsAStructureOnlyAfterResearch()
+	public void BuildButtonRightHalfBuildsAStructureOnlyAfterResearch()
 	{
 		World.ToTower();
 		Player player = World.Player;
@@ -130,7 +130,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job10_PopupDestroyButtonsRemoveTheUnitAndRestoreTheBuildButton()
+	public void PopupDestroyButtonsRemoveTheUnitAndRestoreTheBuildButton()
 	{
 		World.ToTower();
 		Player player = World.Player;
@@ -156,7 +156,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job11_TappingAUnitShowsItsPopupAndDetailPanel()
+	public void TappingAUnitShowsItsPopupAndDetailPanel()
 	{
 		World.ToTower();
 		TowerCanvas canvas = SceneSingleton<TowerCanvas>.Instance;
@@ -179,7 +179,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job12_AlertsMoveToTheirFloorAndDragsSpringBackWithinTheTower()
+	public void AlertsMoveToTheirFloorAndDragsSpringBackWithinTheTower()
 	{
 		World.ToTower();
 		var scroll = SceneSingleton<TowerScroll>.Instance;
@@ -208,7 +208,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job13_MenuButtonsSwitchTabsAndTheQuestBadgeFollowsAchievements()
+	public void MenuButtonsSwitchTabsAndTheQuestBadgeFollowsAchievements()
 	{
 		World.ToTower();
 		BottomPanel bottom = Bottom;
@@ -225,7 +225,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job14_MonsterTabRowHiresAndLevelsForGoldOnceHonorAllows()
+	public void MonsterTabRowHiresAndLevelsForGoldOnceHonorAllows()
 	{
 		World.ToTower();
 		Player player = World.Player;
@@ -256,7 +256,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job15_BuildFloorRowStacksANewFloorBelowTheDevil()
+	public void BuildFloorRowStacksANewFloorBelowTheDevil()
 	{
 		World.ToTower();
 		Player player = World.Player;
@@ -274,7 +274,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job16_ResearchRowStartsResearchThatUnlocksStructures()
+	public void ResearchRowStartsResearchThatUnlocksStructures()
 	{
 		World.ToTower();
 		Player player = World.Player;
@@ -299,7 +299,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job33_HeroBookUnlocksByTopHonorOrPurchaseAndOpensTheHeroInfo()
+	public void HeroBookUnlocksByTopHonorOrPurchaseAndOpensTheHeroInfo()
 	{
 		World.ToTower();
 		Bottom.ShowSettingsPanel();
@@ -321,7 +321,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job34_StoryPanelDimsLockedEpisodesAndPlaysTheChosenCartoon()
+	public void StoryPanelDimsLockedEpisodesAndPlaysTheChosenCartoon()
 	{
 		World.ToTower();
 		Bottom.ShowStoryPanel();
@@ -343,7 +343,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job35_FirstHeroLoopShowsTheTutorialWhichHoldsTheGameUntilRead()
+	public void FirstHeroLoopShowsTheTutorialWhichHoldsTheGameUntilRead()
 	{
 		WithArt(() =>
 		{
@@ -381,7 +381,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job37_SettingsMuteAndAlarmAreKeptAndAppliedAtTheNextStartAndSaveReports()
+	public void SettingsMuteAndAlarmAreKeptAndAppliedAtTheNextStartAndSaveReports()
 	{
 		World.ToTower();
 		int changed = 0;
@@ -416,7 +416,7 @@ public class TowerUiTests
 	}
 
 	[Fact]
-	public void Job38_BackKeyClosesTheTopPopupElseAsksToQuitAndQuittingSaves()
+	public void BackKeyClosesTheTopPopupElseAsksToQuitAndQuittingSaves()
 	{
 		World.ToTower();
 		string saveKey = "SaveData" + Singleton<AccountManager>.Instance.account.id;

@@ -56,7 +56,7 @@ public static class UnityPlayer
 		EngineHost.RegisterPrefab("IceSmoke", go => go.tag = "IceSmoke");
 	}
 
-	// What the tower scene's file holds and a placeholder can't know (see "Scenes" in PLAN).
+	// What the tower scene's file holds and a placeholder can't know.
 	static void BuildTowerScene(List<Component> roots)
 	{
 		BottomPanel bottom = roots.OfType<BottomPanel>().Single();

@@ -284,7 +284,7 @@ namespace UnityEngine
         public Rect rect { get { return new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y); } }
     }
 
-    // Growth of the editor's missing assets (see PLAN: placeholders).
+    // Growth of the editor's missing assets.
     static class Placeholders
     {
         const int MaxDepth = 3;
