@@ -46,7 +46,7 @@ public class AlertButton : MonoBehaviour
 
     public void TouchedAlertButton()
     {
-        SceneSingleton<TowerScroll>.Instance.MoveToFloor((int)targetCreature.floor);
+        SceneSingleton<TowerScroll>.Instance.MoveToFloor(targetCreature.floor);
     }
 
     public void SetCreature(Datas.Creature creature)
@@ -91,7 +91,7 @@ public class AlertButton : MonoBehaviour
 
             if (targetCreature is Datas.Hero)
             {
-				floorText.text = Datas.Floor.GetFloorName((int)targetCreature.floor);
+				floorText.text = Datas.Floor.GetFloorName(targetCreature.floor);
 
                 // Hero buttons hide themselves once the hero is dead, gone to town or has no
                 // sprite. Monster buttons stay visible and turn gray.

@@ -301,7 +301,7 @@ public class BottomPanel : SceneSingleton<BottomPanel>
 
             if (scrollMove)
             {
-                SceneSingleton<TowerScroll>.Instance.MoveToFloor((int)creature.floor);
+                SceneSingleton<TowerScroll>.Instance.MoveToFloor(creature.floor);
             }
         }
     }

@@ -34,21 +34,21 @@ public class BuffPanel : MonoBehaviour {
                 reputationBuffImage.gameObject.SetActive(true);
                 // Remaining time is in seconds and rounded up to whole minutes, so 61 seconds
                 // shows "2분" and anything above zero shows at least 1.
-                reputationText.text = System.Math.Ceiling((double)DataManager.Instance.player.reputationBuffRemainTime / 60d) + "분";
+                reputationText.text = System.Math.Ceiling(DataManager.Instance.player.reputationBuffRemainTime / 60d) + "분";
             } else {
                 reputationBuffImage.gameObject.SetActive(false);
             }
 
             if (DataManager.Instance.player.keyBuffRemainTime > 0) {
                 keyBuffImage.gameObject.SetActive(true);
-                keyText.text = System.Math.Ceiling((double)DataManager.Instance.player.keyBuffRemainTime / 60d) + "분";
+                keyText.text = System.Math.Ceiling(DataManager.Instance.player.keyBuffRemainTime / 60d) + "분";
             } else {
                 keyBuffImage.gameObject.SetActive(false);
             }
 
             if (DataManager.Instance.player.honorBuffRemainTime > 0) {
                 honorBuffImage.gameObject.SetActive(true);
-                honorText.text = System.Math.Ceiling((double)DataManager.Instance.player.honorBuffRemainTime / 60d) + "분";
+                honorText.text = System.Math.Ceiling(DataManager.Instance.player.honorBuffRemainTime / 60d) + "분";
             } else {
                 honorBuffImage.gameObject.SetActive(false);
             }

@@ -42,7 +42,7 @@ public class BuildButtonSprite : StructureSprite
 	{
 		// Odd floors mirror the buttons horizontally, matching the alternating walk direction of
 		// the tower.
-		buttonsTransform.localScale = new Vector3(Mathf.Abs(transform.localScale.x) * (int)unit.floor % 2f == 0f ? 1:-1, transform.localScale.y, transform.localScale.z);
+		buttonsTransform.localScale = new Vector3(Mathf.Abs(transform.localScale.x) * unit.floor % 2f == 0f ? 1:-1, transform.localScale.y, transform.localScale.z);
 		
 		base.UpdateGameObject();
 	}

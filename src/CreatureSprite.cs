@@ -242,22 +242,22 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler
 			// diff is the direction relative to the floor's layout: even floors run one way, odd
 			// floors the other. Reaching the far wall in the travel direction moves one floor up
 			// or down; hitting the other wall changes nothing.
-			int diff = creature.direction * (((int)creature.floor % 2 == 0) ? 1 : -1);
+			int diff = creature.direction * ((creature.floor % 2 == 0) ? 1 : -1);
 			int floorUnit = 0;
 			if(diff > 0 && other.gameObject.name == "RightWall")
 			{
-				floorUnit = ((int)creature.floor % 2 != 0) ? -1 : 1;
+				floorUnit = (creature.floor % 2 != 0) ? -1 : 1;
 			}
 			
 			if(diff < 0 && other.gameObject.name == "LeftWall")
 			{
-				floorUnit = ((int)creature.floor % 2 != 0) ? 1 : -1;
+				floorUnit = (creature.floor % 2 != 0) ? 1 : -1;
 			}
 			
 			if(floorUnit > 0)
 			{
 				// Going up starts at the left wall; going down starts at the right wall.
-				if(MoveToFloor((int)(creature.floor + floorUnit)))
+				if(MoveToFloor(creature.floor + floorUnit))
 				{
 					MoveToFloorStart();
 				}
@@ -269,7 +269,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler
 			
 			if(floorUnit < 0)
 			{
-				if(MoveToFloor((int)(creature.floor + floorUnit)))
+				if(MoveToFloor(creature.floor + floorUnit))
 				{
 					MoveToFloorEnd();
 				}
@@ -287,7 +287,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler
 		{
 			// Pushes the creature up the stairs only when heading in the positive direction, with
 			// the sideways push flipped on odd floors.
-			myRigidbody2D.AddForce(new Vector2((int)creature.floor % 2 == 0 ?  1 : -1, 1f) * 13f);
+			myRigidbody2D.AddForce(new Vector2(creature.floor % 2 == 0 ?  1 : -1, 1f) * 13f);
 		}
 	}
 

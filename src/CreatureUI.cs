@@ -54,7 +54,7 @@ public class CreatureUI : FollowTransformUI
 		progessTransform.gameObject.SetActive(false);
 		
 		// Mirrors the progress icon to the facing direction, with the sign flipped on odd floors.
-		progessTransform.localScale = new Vector3((((int)creature.floor % 2 == 0) ? 1 : -1) * creature.direction, 1f, 1f);
+		progessTransform.localScale = new Vector3(((creature.floor % 2 == 0) ? 1 : -1) * creature.direction, 1f, 1f);
 		
 		if(creature is Datas.Monster)
 		{

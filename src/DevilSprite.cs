@@ -45,8 +45,8 @@ public class DevilSprite : MonsterSprite
 
 	void UpdateSprites ()
 	{
-		headSpriteRenderer.sprite = PrefabSingleton<ResourceManager>.Instance.GetDevilSprite((int)Datas.UpgradeBase.GetUpgradeBase("DevilHead").currentLevel, true);
-		spriteRenderer.sprite = PrefabSingleton<ResourceManager>.Instance.GetDevilSprite((int)Datas.UpgradeBase.GetUpgradeBase("DevilBody").currentLevel, false);
+		headSpriteRenderer.sprite = PrefabSingleton<ResourceManager>.Instance.GetDevilSprite(Datas.UpgradeBase.GetUpgradeBase("DevilHead").currentLevel, true);
+		spriteRenderer.sprite = PrefabSingleton<ResourceManager>.Instance.GetDevilSprite(Datas.UpgradeBase.GetUpgradeBase("DevilBody").currentLevel, false);
 	}
 	
 	IEnumerator RunMagicDice ()
@@ -62,7 +62,7 @@ public class DevilSprite : MonsterSprite
 				// 12%.
 				if(0.08f * (1 + dice) >= UnityEngine.Random.value)
 				{
-					System.Collections.Generic.List<Datas.Hero> heros = SceneSingleton<Datas.DataManager>.Instance.player.GetUnits<Datas.Hero>((int)creature.floor, false);
+					System.Collections.Generic.List<Datas.Hero> heros = SceneSingleton<Datas.DataManager>.Instance.player.GetUnits<Datas.Hero>(creature.floor, false);
 					// Lightning strikes only the first hero on the boss's floor that is walking,
 					// idle or damaged.
 					foreach(Datas.Hero hero in heros)

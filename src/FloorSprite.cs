@@ -53,7 +53,7 @@ public class FloorSprite : UnitSprite {
         if (unit is Structure == false)
             return;
         // Only structures on this same floor can change this floor's look.
-        if ((int)unit.floor != (int)floor.floor)
+        if (unit.floor != floor.floor)
             return;
         if (((Structure)unit).structureId == StructureBase.SpecialId.Fountain.ToString ())
             UpdateGameObject ();
@@ -69,11 +69,11 @@ public class FloorSprite : UnitSprite {
     public override void UpdateGameObject () {
         transform.SetParent (WorldManager.Instance.towerTransform);
         // Odd floors are mirrored horizontally, e.g. floor 3 gets x scale -1, floor 4 gets 1.
-        transform.localScale = new Vector3 ((int)floor.floor % 2 == 1 ? -1 : 1, 1, 1);
+        transform.localScale = new Vector3 (floor.floor % 2 == 1 ? -1 : 1, 1, 1);
         // Floors stack upward: floor 2 with floorSize.y 4 sits at local y 8.
-        transform.localPosition = new Vector3 (0, (int)floor.floor * WorldManager.Instance.floorSize.y, 5);
+        transform.localPosition = new Vector3 (0, floor.floor * WorldManager.Instance.floorSize.y, 5);
         // Floor 0 keeps its assigned sprite; only higher floors recompute grade and swap sprite.
-        if ((int)floor.floor > 0) {
+        if (floor.floor > 0) {
             floor.UpdateGrade ();
             spriteRenderer.sprite = ResourceManager.Instance.GetFloorSprite ((int)floor.grade);
         }

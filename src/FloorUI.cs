@@ -22,6 +22,6 @@ public class FloorUI : FollowTransformUI
     }
 
     public void UpdateGameObject () {
-        floorText.text = Floor.GetFloorName ((int)floor.floor);
+        floorText.text = Floor.GetFloorName (floor.floor);
     }
 }

@@ -728,7 +728,7 @@ public class HeroSprite : CreatureSprite
             float x = transform.localPosition.x + 1.5f * hero.direction;
 
             //명령어로 한층 올라가면 9층은 10층 주술사를 따라가는 경우가 발생한다.
-            if(((int)creature.floor) == (int)SceneSingleton<WorldManager>.Instance.devilSprite.monster.floor)
+            if(creature.floor == SceneSingleton<WorldManager>.Instance.devilSprite.monster.floor)
             {
                 // On the devil's floor the jump stops short of the devil's half width plus this
                 // hero's width, so the hero cannot land past it.
@@ -745,7 +745,7 @@ public class HeroSprite : CreatureSprite
         else if (spellName == "SpellDefenceBuff")
         {
             // The buff reaches every hero on this floor, the caster included, for 20 seconds.
-            List<Datas.Hero> heroes = SceneSingleton<Datas.DataManager>.Instance.player.GetUnits<Datas.Hero>((int)creature.floor, false);
+            List<Datas.Hero> heroes = SceneSingleton<Datas.DataManager>.Instance.player.GetUnits<Datas.Hero>(creature.floor, false);
 
             foreach (Datas.Hero target in heroes)
             {
@@ -754,7 +754,7 @@ public class HeroSprite : CreatureSprite
         }
         else if (spellName == "SpellAttackBuff")
         {
-            List<Datas.Hero> heroes = SceneSingleton<Datas.DataManager>.Instance.player.GetUnits<Datas.Hero>((int)creature.floor, false);
+            List<Datas.Hero> heroes = SceneSingleton<Datas.DataManager>.Instance.player.GetUnits<Datas.Hero>(creature.floor, false);
             
             foreach (Datas.Hero target in heroes)
             {
@@ -960,7 +960,7 @@ public class HeroSprite : CreatureSprite
 
                     myCollider2D.isTrigger = false;
 
-                    MoveToFloor((int)floorData.floor - 1);
+                    MoveToFloor(floorData.floor - 1);
                 }
             }
         }
@@ -989,14 +989,14 @@ public class HeroSprite : CreatureSprite
         // Checked only below the top floor: if a need is empty and this floor has no structure of
         // that type, the hero leaves for town. Desire names must match structure type and NeedX
         // script names for Enum.Parse.
-        if((int)creature.floor < SceneSingleton<Datas.DataManager>.Instance.player.GetTopFloor())
+        if(creature.floor < SceneSingleton<Datas.DataManager>.Instance.player.GetTopFloor())
         {
             foreach (Datas.Hero.Desire key in System.Enum.GetValues(typeof(Datas.Hero.Desire)))
             {
 
                 if (hero.desires[(int)key] <= 0)
                 {
-                    if (!SceneSingleton<Datas.DataManager>.Instance.player.IsExistStructureType((int)creature.floor, (int)creature.floor, (Datas.StructureBase.Type)System.Enum.Parse(typeof(Datas.StructureBase.Type), key.ToString())))
+                    if (!SceneSingleton<Datas.DataManager>.Instance.player.IsExistStructureType(creature.floor, creature.floor, (Datas.StructureBase.Type)System.Enum.Parse(typeof(Datas.StructureBase.Type), key.ToString())))
                     {
                         GoToTown();
                         desireIconSpriteRenderer.color = Color.red;

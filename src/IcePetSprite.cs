@@ -61,8 +61,8 @@ public class IcePetSprite : MonsterSprite
                 {
                     // Turns only when the hero is behind the current heading; a hero exactly at
                     // the same x causes no turn.
-                    if ((creature.direction > 0 && (double)creature.x > (double)nearHero.x)
-                        || (creature.direction < 0 && (double)creature.x < (double)nearHero.x))
+                    if ((creature.direction > 0 && creature.x > nearHero.x)
+                        || (creature.direction < 0 && creature.x < nearHero.x))
                     {
                         ReverseDirection();
                     }

@@ -143,7 +143,7 @@ public class ItemList : MonoBehaviour {
 							listItem.SetYellowDescription(name, data.GetDescription(data.currentLevel == 0 ? 1 : data.currentLevel), data.GetSubDescription(data.currentLevel == 0 ? 1 : data.currentLevel));
 							int lv = data.currentLevel+1;
 							if(data.isMaxLevel()) {
-								lv = (int)data.maxLevel;
+								lv = data.maxLevel;
 							}
 							listItem.backHeadImage.sprite = PrefabSingleton<ResourceManager>.Instance.GetUpgradeSprite(data.keyName, lv);
 							listItem.SetPriceButtonLayout(title, data.GetLvUpPrice(-1), Datas.Player.Treasure.Gold);
@@ -204,7 +204,7 @@ public class ItemList : MonoBehaviour {
 							listItem.SetTwoYellowDescription(name, data.GetDescription(data.currentLevel == 0 ? 1 : data.currentLevel), data.GetSubDescription(data.currentLevel == 0 ? 1 : data.currentLevel));
 							int lv = data.currentLevel+1;
 							if(data.isMaxLevel()) {
-								lv = (int)data.maxLevel;
+								lv = data.maxLevel;
 							}
 							listItem.backHeadImage.sprite = PrefabSingleton<ResourceManager>.Instance.GetUpgradeSprite(data.keyName, lv);
 							listItem.SetPriceButtonLayout(title, data.GetLvUpPrice(-1), Datas.Player.Treasure.Gold);
@@ -262,7 +262,7 @@ public class ItemList : MonoBehaviour {
 				// level 10 of 10 uses sprite 10, not 11.
 				int lv = data.currentLevel+1;
 				if(data.isMaxLevel()) {
-					lv = (int)data.maxLevel;
+					lv = data.maxLevel;
 				}
 				listItem.backHeadImage.sprite = PrefabSingleton<ResourceManager>.Instance.GetUpgradeSprite(data.keyName, lv);
 				listItem.SetPriceButtonLayout(title, data.GetLvUpPrice(-1), Datas.Player.Treasure.Gold);

@@ -42,7 +42,7 @@ public class MonsterSelectionList : MonoBehaviour {
 
 	void TouchedConfirmButtonEvent (ListItem listItem) {
 		MonsterBase monsterBase = (MonsterBase)listItem.key;
-		Monster monster = new Monster (monsterBase.monsterId, (int)buildButton.floor, buildButton.x);
+		Monster monster = new Monster (monsterBase.monsterId, buildButton.floor, buildButton.x);
 		UnitSprite.InstantiateSprite<MonsterSprite> ("Prefabs/Monster", monster);
 		buildButton.sprite.SetDeactive ();
 		SceneSingleton<BottomPanel>.Instance.CloseFrontBoard ();

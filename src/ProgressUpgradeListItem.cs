@@ -112,7 +112,7 @@ public class ProgressUpgradeListItem : ListItem {
 		double remainValue = upgradeBase.currentFloatLevel;
 		// The fractional part of the float level is the progress within the current level, e.g.
 		// 3.25 fills the bar to 0.25.
-		progressBarFilledImage.fillAmount = (float)((remainValue - (long)remainValue) / 1d);
+		progressBarFilledImage.fillAmount = (float)(remainValue - (long)remainValue);
 		double maxValue = upgradeBase.GetCustomValue (-1);
 		// Research upgrades run faster by the ResearchSpeedUp value: a 60-second duration with
 		// value 0.5 becomes 40 seconds.

@@ -51,7 +51,7 @@ public class StructurePopupUI : FollowTransformUI
     private void UpdateDisplay()
     {
         // A price of 0 or less marks a non-paying building, which shows its description instead.
-        if ((double)structure.usagePrice > 0)
+        if (structure.usagePrice > 0)
         {
             description.text = "이용금액 : <color=#D78820>" + CurrencyConverter.ToExtensionCurrencyString(structure.usagePrice) + "</color>\n";
             description.text += "누적수익 : <color=#D78820>" + CurrencyConverter.ToExtensionCurrencyString(structure.totalIncome) + "</color>\n";

@@ -42,7 +42,7 @@ public class StructureSelectionList : MonoBehaviour {
 
 	void TouchedConfirmButtonEvent (ListItem listItem) {
 		StructureBase structureBase = (StructureBase)listItem.key;
-		StructureSprite.InstantiateSprite (new Structure (structureBase.structureId, (int)buildButton.floor, buildButton.x));
+		StructureSprite.InstantiateSprite (new Structure (structureBase.structureId, buildButton.floor, buildButton.x));
 		buildButton.sprite.SetDeactive ();
 		SceneSingleton<BottomPanel>.Instance.CloseFrontBoard ();
 	}

@@ -372,7 +372,7 @@ public class StructureSprite : UnitSprite
     {
         // Finishing a fountain also refreshes its floor.
         if (structure.structureId == StructureBase.SpecialId.Fountain.ToString())
-            DataManager.Instance.player.GetFloor((int)structure.floor).sprite.UpdateGameObject();
+            DataManager.Instance.player.GetFloor(structure.floor).sprite.UpdateGameObject();
         base.CompleteBuild();
     }
 }

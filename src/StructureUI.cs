@@ -41,7 +41,7 @@ public class StructureUI : FollowTransformUI
         if (structure == null)
             return;
         // Mirrored on odd floors. Floor 2 gives scale 1, floor 3 gives -1.
-        progessTransform.localScale = new Vector3((int)structure.floor % 2 == 0 ? 1 : -1, 1, 1);
+        progessTransform.localScale = new Vector3(structure.floor % 2 == 0 ? 1 : -1, 1, 1);
     }
 
     void OnEnable()

@@ -64,7 +64,7 @@ public class TopPanel : SceneSingleton<TopPanel> {
     }
 
     void UpdatedReputationActiveEvent() {
-        reputationAnimator.SetBool("Active", (int)SceneSingleton<Datas.DataManager>.Instance.player.reputaionActived == 1);
+        reputationAnimator.SetBool("Active", SceneSingleton<Datas.DataManager>.Instance.player.reputaionActived == 1);
     }
 
     IEnumerator StartHalfSecondLoop() {
@@ -90,7 +90,7 @@ public class TopPanel : SceneSingleton<TopPanel> {
     void FixedUpdate () {
         // Guards against dividing by a zero maximum; the bars keep their last fill in that case.
         if (SceneSingleton<Datas.DataManager>.Instance.player.reputationMax > 0) {
-            reputationProgressImage.fillAmount = (float)SceneSingleton<Datas.DataManager>.Instance.player.reputation / SceneSingleton<Datas.DataManager>.Instance.player.reputationMax;
+            reputationProgressImage.fillAmount = SceneSingleton<Datas.DataManager>.Instance.player.reputation / SceneSingleton<Datas.DataManager>.Instance.player.reputationMax;
             reputationWhiteProgressImage.fillAmount = reputationProgressImage.fillAmount;
         }
     }

@@ -101,7 +101,7 @@ public class UnitSprite : MonoBehaviour
         }
         else
         {
-            Floor floor = DataManager.Instance.player.GetFloor((int)unit.floor);
+            Floor floor = DataManager.Instance.player.GetFloor(unit.floor);
             FloorSprite floorSprite = (FloorSprite)floor.sprite;
             transform.SetParent(floorSprite.transform);
             // Only the sign of x scale comes from direction. The magnitude is kept.

@@ -13,7 +13,7 @@ public class UpgradeListItem : ListItem
 	{
 		key = upgradeBase;
 		// Level 0 has no sprite of its own, so an unbought upgrade shows the level 1 image.
-		backHeadImage.sprite = PrefabSingleton<ResourceManager>.Instance.GetUpgradeSprite(upgradeBase.keyName, upgradeBase.currentLevel == 0 ? 1 : (int)upgradeBase.currentLevel);
+		backHeadImage.sprite = PrefabSingleton<ResourceManager>.Instance.GetUpgradeSprite(upgradeBase.keyName, upgradeBase.currentLevel == 0 ? 1 : upgradeBase.currentLevel);
 		frontHeadImage.gameObject.SetActive(false);
 		priceText.color = SceneSingleton<TopPanel>.Instance.GetTreasureColor(upgradeBase.treasureType);
 

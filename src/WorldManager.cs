@@ -326,24 +326,24 @@ public class WorldManager : SceneSingleton<WorldManager> {
         else if (keyName == "ReputationBuff")
         {
             // 명성 버프.
-            SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime = (double)SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
+            SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime = SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
         }
         else if (keyName == "KeyBuff")
         {
             // 열쇠 버프.
-            SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime = (double)SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
+            SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime = SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
         }
         else if (keyName == "HonorBuff")
         {
             //명예 버프.
-            SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime = (double)SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
+            SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime = SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
         }
         else if (keyName == "BuffSet")
         {
             // 버프 세트 버프 (통상적으로 명성, 열쇠, 명예 다 더함)
-            SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime = (double)SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
-            SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime = (double)SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
-            SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime = (double)SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
+            SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime = SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
+            SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime = SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
+            SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime = SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime + UpgradeBase.GetUpgradeBase(keyName).GetCustomValue() * 60d;
         }        
         else if (keyName.Length >= 5 && keyName.Substring(0, 5) == "Store")
         {
@@ -466,7 +466,7 @@ public class WorldManager : SceneSingleton<WorldManager> {
           { "gold", (double)SceneSingleton<DataManager>.Instance.player.gold },
           { "diamond", (long)(double)SceneSingleton<DataManager>.Instance.player.diamond },
           { "key", (long)(double)SceneSingleton<DataManager>.Instance.player.treasureKey },
-          { "minutes", (long)(double)SceneSingleton<DataManager>.Instance.player.virtualElapsedTime / 60 },
+          { "minutes", (long)SceneSingleton<DataManager>.Instance.player.virtualElapsedTime / 60 },
         });
 
         // 재시작 했을 때 획득.
@@ -616,22 +616,22 @@ public class WorldManager : SceneSingleton<WorldManager> {
     public void CreateNewFloor()
     {
         Floor topFloor = SceneSingleton<DataManager>.Instance.player.GetFloor(Floor.Type.Devil);
-        Floor newFloor = SceneSingleton<DataManager>.Instance.player.InsertNewFloor((int)topFloor.floor);
+        Floor newFloor = SceneSingleton<DataManager>.Instance.player.InsertNewFloor(topFloor.floor);
 
         // 새로운 층 생성.
         FloorSprite floorSprite = UnitSprite.InstantiateSprite<FloorSprite>("Prefabs/Floor", newFloor);
         floorSprite.name = "Floor" + newFloor.floor;
 
         // 새로운 층에 대해서 건설 버튼 생성.
-        StructureSprite.InstantiateSprite(new Structure(StructureBase.Type.BuildButton, (int)newFloor.floor, SceneSingleton<WorldManager>.Instance.GetFloorPositionX((int)0)));
-        StructureSprite.InstantiateSprite(new Structure(StructureBase.Type.BuildButton, (int)newFloor.floor, SceneSingleton<WorldManager>.Instance.GetFloorPositionX((int)1)));
-        StructureSprite.InstantiateSprite(new Structure(StructureBase.Type.BuildButton, (int)newFloor.floor, SceneSingleton<WorldManager>.Instance.GetFloorPositionX((int)2)));
+        StructureSprite.InstantiateSprite(new Structure(StructureBase.Type.BuildButton, newFloor.floor, SceneSingleton<WorldManager>.Instance.GetFloorPositionX(0)));
+        StructureSprite.InstantiateSprite(new Structure(StructureBase.Type.BuildButton, newFloor.floor, SceneSingleton<WorldManager>.Instance.GetFloorPositionX(1)));
+        StructureSprite.InstantiateSprite(new Structure(StructureBase.Type.BuildButton, newFloor.floor, SceneSingleton<WorldManager>.Instance.GetFloorPositionX(2)));
 
         // 악마의 층은 최상단에 유지한다. 악마의 층의 정보를 갱신해서 Depth를 같이 갱신시킨다.
         topFloor.sprite.UpdateGameObject();
 
         //기존 바닥 위치에서 한칸 위로 이동.
-        SceneSingleton<TowerScroll>.Instance.MoveToFloor((int)newFloor.floor);
+        SceneSingleton<TowerScroll>.Instance.MoveToFloor(newFloor.floor);
         
         ReloadWalls();
     }
@@ -641,7 +641,7 @@ public class WorldManager : SceneSingleton<WorldManager> {
     /// </summary>
     void ReloadWalls()
     {
-        int floorCount = (int)SceneSingleton<DataManager>.Instance.player.GetTopFloor() + 1;        
+        int floorCount = SceneSingleton<DataManager>.Instance.player.GetTopFloor() + 1;        
         
         leftWall.position = new Vector3(leftWall.position.x, floorCount * floorSize.y / 2, 5);
         leftWall.localScale = new Vector3(1, floorCount * floorSize.y, 1);
@@ -673,7 +673,7 @@ public class WorldManager : SceneSingleton<WorldManager> {
             }
 
             float defaultInterval = 5 * (1f / SceneSingleton<DataManager>.Instance.player.gameSpeed);
-            float createInterval = Random.Range((float)(defaultInterval * 0.8f), (float)(defaultInterval * 1.2f));
+            float createInterval = Random.Range(defaultInterval * 0.8f, defaultInterval * 1.2f);
             yield return new WaitForSeconds(createInterval);
 
             // 새로운 주인공 생성.
@@ -757,40 +757,40 @@ public class WorldManager : SceneSingleton<WorldManager> {
             }
 
             //평판 시간
-            if ((double)SceneSingleton<DataManager>.Instance.player.reputationTimeRemainTime > 0)
+            if (SceneSingleton<DataManager>.Instance.player.reputationTimeRemainTime > 0)
             {
-                SceneSingleton<DataManager>.Instance.player.reputationTimeRemainTime = (double)SceneSingleton<DataManager>.Instance.player.reputationTimeRemainTime - Time.fixedDeltaTime;
-                if ((double)SceneSingleton<DataManager>.Instance.player.reputationTimeRemainTime < 0)
+                SceneSingleton<DataManager>.Instance.player.reputationTimeRemainTime = SceneSingleton<DataManager>.Instance.player.reputationTimeRemainTime - Time.fixedDeltaTime;
+                if (SceneSingleton<DataManager>.Instance.player.reputationTimeRemainTime < 0)
                 {
                     SceneSingleton<DataManager>.Instance.player.reputationTimeRemainTime = 0;
                 }
             }
 
             //명성 버프
-            if ((double)SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime > 0)
+            if (SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime > 0)
             {
-                SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime = (double)SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime - Time.fixedDeltaTime;
-                if ((double)SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime < 0)
+                SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime = SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime - Time.fixedDeltaTime;
+                if (SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime < 0)
                 {
                     SceneSingleton<DataManager>.Instance.player.reputationBuffRemainTime = 0;
                 }
             }
 
             //열쇠 버프
-            if ((double)SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime > 0)
+            if (SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime > 0)
             {
-                SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime = (double)SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime - Time.fixedDeltaTime;
-                if ((double)SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime < 0)
+                SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime = SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime - Time.fixedDeltaTime;
+                if (SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime < 0)
                 {
                     SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime = 0;
                 }
             }
 
             //명예 버프.
-            if ((double)SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime > 0)
+            if (SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime > 0)
             {
-                SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime = (double)SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime - Time.fixedDeltaTime;
-                if ((double)SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime < 0)
+                SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime = SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime - Time.fixedDeltaTime;
+                if (SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime < 0)
                 {
                     SceneSingleton<DataManager>.Instance.player.honorBuffRemainTime = 0;
                 }

@@ -243,7 +243,7 @@ namespace Datas
 
             if (localPlayer != null && serverPlayer != null)
             {
-                if( (int)serverPlayer.isAdmin == 1 ||  (double)serverPlayer.realElapsedTime >= (double)localPlayer.realElapsedTime )
+                if( serverPlayer.isAdmin == 1 ||  serverPlayer.realElapsedTime >= localPlayer.realElapsedTime )
                 {
                     player = serverPlayer;
                 }

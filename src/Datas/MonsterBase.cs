@@ -58,7 +58,7 @@ namespace Datas
         {
             get
             {
-                return (long)DataManager.Instance.player.monsterLevels[monsterId];
+                return DataManager.Instance.player.monsterLevels[monsterId];
             }
         }
 
