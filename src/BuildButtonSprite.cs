@@ -26,9 +26,9 @@ public class BuildButtonSprite : StructureSprite
 	public override void OnMouseDownEvent (Vector3 mousePoint)
 	{
 		Vector3 mousePos = Camera.main.ScreenToWorldPoint(mousePoint);
-		Vector3 parentPosition = transform.TransformPoint(Vector3.zero);
+		Vector3 buttonPosition = transform.TransformPoint(Vector3.zero);
 		
-		if(mousePos.x < parentPosition.x)
+		if(mousePos.x < buttonPosition.x)
 		{
 			SceneSingleton<BottomPanel>.Instance.ShowMonsterSelectionList(structure);
 		}

@@ -8,8 +8,8 @@ public static class CurrencyConverter {
     /// </summary>
     public static int GetThreeZeroCount(this double value) {
         string numberString = value.ToString("0.");
-        int value_length = numberString.Length;
-        int threeZeroCount = (value_length - 1) / 3;
+        int digitCount = numberString.Length;
+        int threeZeroCount = (digitCount - 1) / 3;
         return threeZeroCount;
     }
 

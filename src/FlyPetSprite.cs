@@ -43,13 +43,13 @@ public class FlyPetSprite : MonsterSprite {
         // most one attempt.
         if (other.gameObject.tag == "Hero" && monster.moveMaxSpeed != 0) {
             HeroSprite heroSprite = other.gameObject.GetComponent<HeroSprite> ();
-            UpgradeBase keyStealBase = UpgradeBase.GetUpgradeBase ("DevilFlyPet", false);
+            UpgradeBase flyPetUpgrade = UpgradeBase.GetUpgradeBase ("DevilFlyPet", false);
             // Gold stolen is the hero's death gold scaled by the upgrade's custom value at its
             // current level.
-            TakePocketPick (Player.Treasure.Gold, 1, heroSprite.hero.GetDieGold () * (float)keyStealBase.GetCustomValue (keyStealBase.currentLevel));
+            TakePocketPick (Player.Treasure.Gold, 1, heroSprite.hero.GetDieGold () * (float)flyPetUpgrade.GetCustomValue (flyPetUpgrade.currentLevel));
             // Key steal uses a 0.2 argument versus 1 for gold; either outcome stops the pet and
             // plays the matching animation.
-            if (TakePocketPick (Player.Treasure.TreasureKey, 0.2f, (int)keyStealBase.GetValue (-1))) {
+            if (TakePocketPick (Player.Treasure.TreasureKey, 0.2f, (int)flyPetUpgrade.GetValue (-1))) {
                 monster.moveMaxSpeed = 0;
                 animator.SetTrigger ("StealSuccess");
             }

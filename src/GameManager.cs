@@ -188,7 +188,7 @@ public class GameManager : Singleton<GameManager>
         }
         else
         {
-            AndroidNativeUtility.OnPackageCheckResult += OnFacebookPackageCheckResult;
+            AndroidNativeUtility.OnPackageCheckResult += OnHackToolPackageCheckResult;
             AndroidNativeUtility.instance.CheckIsPackageInstalled(gameHackerPackageName);
 
             Debug.Log("startSession");
@@ -196,11 +196,11 @@ public class GameManager : Singleton<GameManager>
         }
     }
 
-    void OnFacebookPackageCheckResult(AN_PackageCheckResult res)
+    void OnHackToolPackageCheckResult(AN_PackageCheckResult res)
     {
         if (res.packageName == gameHackerPackageName)
         {
-            AndroidNativeUtility.OnPackageCheckResult -= OnFacebookPackageCheckResult;
+            AndroidNativeUtility.OnPackageCheckResult -= OnHackToolPackageCheckResult;
             if (res.IsSucceeded)
             {
                 DetectedHack("비정상적인 플레이나 프로그램이 감지되었습니다");

@@ -15,16 +15,16 @@ public class GoldUpUI : FollowTransformUI {
 
     public static GoldUpUI GoldUp (Transform targetTransform, double value, Player.Treasure treasureType = Player.Treasure.Gold) {
         if (treasureType == Player.Treasure.TreasureKey) {
-            var data = SceneSingleton<DataManager>.Instance.player;
+            var player = SceneSingleton<DataManager>.Instance.player;
             // Lifetime key total counts the raw amount, before any buff doubling.
-            data.totalKeyCount += value;
+            player.totalKeyCount += value;
             // During an active key buff the credited and displayed amount is doubled, e.g. 3 keys
             // become 6.
             value = value * (SceneSingleton<DataManager>.Instance.player.keyBuffRemainTime > 0 ? 2 : 1);
         }
         if (treasureType == Player.Treasure.Gold) {
-            var data = SceneSingleton<DataManager>.Instance.player;
-            data.totalGoldCount += value;
+            var player = SceneSingleton<DataManager>.Instance.player;
+            player.totalGoldCount += value;
         }
         SceneSingleton<DataManager>.Instance.player.AddTreasure (value, treasureType);
         var go = TowerCanvas.Instance.InstantiateGoldUpUI ();

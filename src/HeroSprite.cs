@@ -139,9 +139,9 @@ public class HeroSprite : CreatureSprite
             {
                 // Builds a unit vector at the given angle, mirrored by the facing sign of the
                 // scale, and pushes from the collider's bottom-left edge.
-                Vector3 force2 = Quaternion.AngleAxis(angle, Vector3.forward) * Vector3.right;
-                force2.x *= transform.lossyScale.normalized.x;
-                myRigidbody2D.AddForceAtPosition(force2 * force, new Vector2(myCollider2D.bounds.min.x, myCollider2D.bounds.center.y), ForceMode2D.Impulse);
+                Vector3 direction = Quaternion.AngleAxis(angle, Vector3.forward) * Vector3.right;
+                direction.x *= transform.lossyScale.normalized.x;
+                myRigidbody2D.AddForceAtPosition(direction * force, new Vector2(myCollider2D.bounds.min.x, myCollider2D.bounds.center.y), ForceMode2D.Impulse);
             }
             if (creature.hp > 0)
             {

@@ -93,9 +93,9 @@ public class IcePetSprite : MonsterSprite
     /// </summary>
     public void StartIce()
     {
-        var goldUpObject = PoolingSystem.Instance.InstantiateAPS("IceSmoke");
-        goldUpObject.transform.SetParent(transform.parent, true);
-        goldUpObject.transform.position = trigger.position;
+        var iceSmoke = PoolingSystem.Instance.InstantiateAPS("IceSmoke");
+        iceSmoke.transform.SetParent(transform.parent, true);
+        iceSmoke.transform.position = trigger.position;
     }
 
     /// <summary>

@@ -66,7 +66,7 @@ public class LodingPanel : PrefabSingleton<LodingPanel>
 		int count = 0;
 		yield return new WaitForSeconds(0.5f);
 		imageBg.gameObject.SetActive(true);
-		WaitForSeconds checkTime = new WaitForSeconds(0.15f);
+		WaitForSeconds frameDelay = new WaitForSeconds(0.15f);
 		while (true)
 		{
 			// Shows exactly one of the three images at a time, cycling 1, 2, 3 every 0.15 s. For
@@ -75,7 +75,7 @@ public class LodingPanel : PrefabSingleton<LodingPanel>
 			loding2Image.enabled = count % 3 == 1;
 			loding3Image.enabled = count % 3 == 2;
 			count++;
-			yield return checkTime;
+			yield return frameDelay;
 		}
 	}
 }

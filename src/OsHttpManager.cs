@@ -63,7 +63,7 @@ public class OsHttpManager : Singleton<OsHttpManager> {
     public String token { get; private set; }
 
     private int accessSeq = 0;
-    Dictionary<String, String> impermamentCache = new Dictionary<string, string>();
+    Dictionary<String, String> impermanentCache = new Dictionary<string, string>();
 
     protected OsHttpManager() {
     }
@@ -154,8 +154,8 @@ public class OsHttpManager : Singleton<OsHttpManager> {
             string cachedResponse = string.Empty;
             if (requestInfo.cachePolicy == CachePolicy.Permanent)
                 cachedResponse = ObscuredPrefs.GetString(cacheKey, string.Empty);
-            else if (requestInfo.cachePolicy == CachePolicy.Impermanent && this.impermamentCache.ContainsKey(cacheKey))
-                cachedResponse = this.impermamentCache[cacheKey];
+            else if (requestInfo.cachePolicy == CachePolicy.Impermanent && this.impermanentCache.ContainsKey(cacheKey))
+                cachedResponse = this.impermanentCache[cacheKey];
 
             // An empty string counts as a cache miss.
             if (cachedResponse.Length > 0) {
@@ -217,7 +217,7 @@ public class OsHttpManager : Singleton<OsHttpManager> {
                     if (requestInfo.cachePolicy == CachePolicy.Permanent)
                         ObscuredPrefs.SetString(cacheKey, requestInfo.www.text);
                     else if (requestInfo.cachePolicy == CachePolicy.Impermanent)
-                        this.impermamentCache[cacheKey] = requestInfo.www.text;
+                        this.impermanentCache[cacheKey] = requestInfo.www.text;
                 }
 
                 requestInfo.www.Dispose();

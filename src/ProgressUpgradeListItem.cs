@@ -109,22 +109,22 @@ public class ProgressUpgradeListItem : ListItem {
 
 	void FixedUpdate () {
 		UpgradeBase upgradeBase = (UpgradeBase)key;
-		double remainValue = upgradeBase.currentFloatLevel;
+		double floatLevel = upgradeBase.currentFloatLevel;
 		// The fractional part of the float level is the progress within the current level, e.g.
 		// 3.25 fills the bar to 0.25.
-		progressBarFilledImage.fillAmount = (float)(remainValue - (long)remainValue);
-		double maxValue = upgradeBase.GetCustomValue (-1);
+		progressBarFilledImage.fillAmount = (float)(floatLevel - (long)floatLevel);
+		double duration = upgradeBase.GetCustomValue (-1);
 		// Research upgrades run faster by the ResearchSpeedUp value: a 60-second duration with
 		// value 0.5 becomes 40 seconds.
 		if (upgradeBase.keyName == "ResearchFood" || upgradeBase.keyName == "ResearchToilet" || upgradeBase.keyName == "ResearchRest" || upgradeBase.keyName == "ResearchSpecial") {
 			double researchSpeedUpValue = UpgradeBase.GetUpgradeBase ("ResearchSpeedUp").GetValue (-1);
-			maxValue /= (1d + researchSpeedUpValue);
+			duration /= (1d + researchSpeedUpValue);
 		}
 
 		// Remaining time is the duration times the unfilled fraction, rounded up; e.g. 40 seconds
 		// at 0.25 filled gives 30, shown as 00:00:30. Hours above 23 wrap because only the Hours
 		// component is printed.
-		System.TimeSpan timeSpan = System.TimeSpan.FromSeconds(Mathf.Ceil((float)maxValue * (1f - progressBarFilledImage.fillAmount)));
+		System.TimeSpan timeSpan = System.TimeSpan.FromSeconds(Mathf.Ceil((float)duration * (1f - progressBarFilledImage.fillAmount)));
 		progressRightText.text = string.Format("{0:D2}:{1:D2}:{2:D2}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
 	}
 }

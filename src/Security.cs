@@ -56,14 +56,14 @@ public class Security
         RMCrypto.Key = Encoding.UTF8.GetBytes(string.Format("{0,-32}", key.Substring(0, 32)));
         RMCrypto.IV = Encoding.UTF8.GetBytes(string.Format("{0,-32}", iv));
 
-        ICryptoTransform encryptor = RMCrypto.CreateDecryptor();
+        ICryptoTransform decryptor = RMCrypto.CreateDecryptor();
 
         byte[] result = null;
 
 
         using (MemoryStream mStream = new MemoryStream())
         {
-            using (CryptoStream cryptoStream = new CryptoStream(mStream, encryptor, CryptoStreamMode.Write))
+            using (CryptoStream cryptoStream = new CryptoStream(mStream, decryptor, CryptoStreamMode.Write))
             {
                 byte[] data = System.Convert.FromBase64String(input);
                 cryptoStream.Write(data, 0, data.Length);

@@ -53,7 +53,7 @@ public class StoreList : MonoBehaviour {
 			string valueText = item.name;
 			listItem.SetYellowDescription(valueText, item.description, item.GetSubDescription());
 			listItem.SetSimpleButtonLayout("무료 충전");
-		}, (ListItem) => {
+		}, (listItem) => {
 			IgaworksUnityAOS.IgaworksUnityPluginAOS.Adpopcorn.openOfferwall();
 		});
 		items [upgradeBase.keyName] = upgradeListItem;
@@ -112,7 +112,7 @@ public class StoreList : MonoBehaviour {
 				priceText += " " + product.PriceCurrencyCode;
 			}
 			listItem.SetSimpleButtonLayout(priceText);
-		}, (ListItem) => {
+		}, (listItem) => {
 			SA_Singleton<AndroidGoogleAnalytics>.Instance.SendEvent("Store", "TryBuy", product.Title);
 			PurchaseManager.Instance.Purchase (product.SKU);
 		});

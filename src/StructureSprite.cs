@@ -177,22 +177,22 @@ public class StructureSprite : UnitSprite
         {
             // Only the head of the queue is checked, every 0.3 seconds.
             yield return new WaitForSeconds(0.3f);
-            Creature first_follower = GetFirstFollower();
-            if (first_follower != null)
+            Creature firstFollower = GetFirstFollower();
+            if (firstFollower != null)
             {
                 // A head now targeting another building is dropped, and the new head is checked on
                 // the next tick.
-                if (first_follower.targetStructure != structure)
+                if (firstFollower.targetStructure != structure)
                 {
-                    RemoveCreature(first_follower);
+                    RemoveCreature(firstFollower);
                     continue;
                 }
 
                 // The head takes a seat once it is within 0.1 of the entry point. If every seat is
                 // taken, it keeps waiting at the front.
-                if (Mathf.Abs(entryPoint.x - first_follower.x) <= 0.1f)
+                if (Mathf.Abs(entryPoint.x - firstFollower.x) <= 0.1f)
                 {
-                    ReserveSeat(first_follower);
+                    ReserveSeat(firstFollower);
                 }
             }
         }
@@ -215,14 +215,14 @@ public class StructureSprite : UnitSprite
 
     public int GetEmptySeatCount()
     {
-        int empty_seat = 0;
+        int emptySeatCount = 0;
         for (int i = 0; i < structure.reservedSeats.Count; i++)
         {
             // A seat also counts as empty when its occupant no longer targets any structure.
             if (structure.reservedSeats[i] == null || structure.reservedSeats[i].targetStructure == null)
-                empty_seat++;
+                emptySeatCount++;
         }
-        return empty_seat;
+        return emptySeatCount;
     }
 
     public bool ReserveSeat(Creature target)

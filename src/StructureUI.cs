@@ -21,14 +21,14 @@ public class StructureUI : FollowTransformUI
     public static StructureUI Create(Structure structure, Transform targetTransform, Vector2 size)
     {
         TowerCanvas canvas = TowerCanvas.Instance;
-        GameObject templates = canvas.InstantiateStructureUI();
-        StructureUI warperUI = templates.GetComponent<StructureUI>();
-        warperUI.targetTransform = targetTransform;
-        warperUI.structure = structure;
-        templates.SetActive(true);
-        ((RectTransform)templates.transform).sizeDelta = new Vector2(size.x * canvas.worldToCanvas.x, size.y * canvas.worldToCanvas.y);
+        GameObject uiObject = canvas.InstantiateStructureUI();
+        StructureUI structureUI = uiObject.GetComponent<StructureUI>();
+        structureUI.targetTransform = targetTransform;
+        structureUI.structure = structure;
+        uiObject.SetActive(true);
+        ((RectTransform)uiObject.transform).sizeDelta = new Vector2(size.x * canvas.worldToCanvas.x, size.y * canvas.worldToCanvas.y);
 
-        return warperUI;
+        return structureUI;
     }
 
     void Awake()

@@ -110,11 +110,10 @@ public class TopPanel : SceneSingleton<TopPanel> {
         // A null unit means a full refresh; non-hero unit changes are ignored.
         if (unit == null || unit is Hero) {
             int allHeroCount = Datas.HeroBase.GetCurrentAllHeros(true).Count;
-            // Despite its name this holds total heroes minus waiting ones, and anything in play
-            // beyond that is shown as a "+" extra.
-            int waitingHeros = allHeroCount - Datas.HeroBase.GetWaitingHeros().Count;
-            int additionalHeroCount = SceneSingleton<Datas.DataManager>.Instance.player.GetUnits<Datas.Hero>().Count - waitingHeros;
-            string heroCountText = waitingHeros.ToString();
+            // Total heroes minus waiting ones; anything in play beyond that is shown as a "+" extra.
+            int inPlayHeroCount = allHeroCount - Datas.HeroBase.GetWaitingHeros().Count;
+            int additionalHeroCount = SceneSingleton<Datas.DataManager>.Instance.player.GetUnits<Datas.Hero>().Count - inPlayHeroCount;
+            string heroCountText = inPlayHeroCount.ToString();
             if (additionalHeroCount > 0) {
                 heroCountText += "+" + additionalHeroCount;
             }

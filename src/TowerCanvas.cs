@@ -53,46 +53,46 @@ public class TowerCanvas : SceneSingleton<TowerCanvas>
     {
         // Parent without keeping the world position, then reset scale and position, so every
         // caller gets the instance at unit scale on the layer's origin whatever it held before.
-        GameObject gameObject = PoolingSystem.Instance.InstantiateAPS("SayBalloonUI");
-        gameObject.transform.SetParent(backUI, false);
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.transform.localPosition = Vector3.zero;
-        return gameObject;
+        GameObject uiObject = PoolingSystem.Instance.InstantiateAPS("SayBalloonUI");
+        uiObject.transform.SetParent(backUI, false);
+        uiObject.transform.localScale = Vector3.one;
+        uiObject.transform.localPosition = Vector3.zero;
+        return uiObject;
     }
 
     public GameObject InstantiateCreatureUI()
     {
-        GameObject gameObject = PoolingSystem.Instance.InstantiateAPS("CreatureUI");
-        gameObject.transform.SetParent(middleUI, false);
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.transform.localPosition = Vector3.zero;
-        return gameObject;
+        GameObject uiObject = PoolingSystem.Instance.InstantiateAPS("CreatureUI");
+        uiObject.transform.SetParent(middleUI, false);
+        uiObject.transform.localScale = Vector3.one;
+        uiObject.transform.localPosition = Vector3.zero;
+        return uiObject;
     }
 
     public GameObject InstantiateStructureUI()
     {
-        GameObject gameObject = PoolingSystem.Instance.InstantiateAPS("StructureUI");
-        gameObject.transform.SetParent(middleUI, false);
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.transform.localPosition = Vector3.zero;
-        return gameObject;
+        GameObject uiObject = PoolingSystem.Instance.InstantiateAPS("StructureUI");
+        uiObject.transform.SetParent(middleUI, false);
+        uiObject.transform.localScale = Vector3.one;
+        uiObject.transform.localPosition = Vector3.zero;
+        return uiObject;
     }
 
     public GameObject InstantiateFloorUI()
     {
-        GameObject gameObject = PoolingSystem.Instance.InstantiateAPS("FloorUI");
-        gameObject.transform.SetParent(backUI, false);
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.transform.localPosition = Vector3.zero;
-        return gameObject;
+        GameObject uiObject = PoolingSystem.Instance.InstantiateAPS("FloorUI");
+        uiObject.transform.SetParent(backUI, false);
+        uiObject.transform.localScale = Vector3.one;
+        uiObject.transform.localPosition = Vector3.zero;
+        return uiObject;
     }
 
     public GameObject InstantiateGoldUpUI()
     {
-        GameObject gameObject = PoolingSystem.Instance.InstantiateAPS("GoldUpUI");
-        gameObject.transform.SetParent(frontUI, false);
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.transform.localPosition = Vector3.zero;
-        return gameObject;
+        GameObject uiObject = PoolingSystem.Instance.InstantiateAPS("GoldUpUI");
+        uiObject.transform.SetParent(frontUI, false);
+        uiObject.transform.localScale = Vector3.one;
+        uiObject.transform.localPosition = Vector3.zero;
+        return uiObject;
     }
 }

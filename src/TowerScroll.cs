@@ -62,19 +62,19 @@ public class TowerScroll : SceneSingleton<TowerScroll>, IPointerDownHandler, IPo
         Vector3 position = new Vector3(oriCameraPosition.x, oriCameraPosition.y + y, oriCameraPosition.z);
 
         // 카메라가 화면의 하단에 걸치지 않도록
-        float limit = position.y - GetMinCameraY();
-        if (limit < 0)
+        float bottomOvershoot = position.y - GetMinCameraY();
+        if (bottomOvershoot < 0)
         {
             // Overshoot past the bound is halved to give resistance. Being 1 unit past shows as
             // 0.5.
-            position.y -= limit / 2;
+            position.y -= bottomOvershoot / 2;
         }
 
         // 카메라가 꼭대기에 걸치지 않도록
-        float topLimit = position.y - GetMaxCameraY();
-        if (topLimit > 0)
+        float topOvershoot = position.y - GetMaxCameraY();
+        if (topOvershoot > 0)
         {
-            position.y -= topLimit / 2;
+            position.y -= topOvershoot / 2;
         }
 
         // This is only the movement since the previous drag event, not the whole drag. OnPointerUp

@@ -16,9 +16,9 @@ public class TreasureBoxList : MonoBehaviour {
                 if (upgradeBase.keyName == "Rebirth") {
                     var upgradeListItem = ListItem.Instance<UpgradeListItem>(scrollContent);
                     upgradeListItem.Init(upgradeBase, delegate (ListItem listItem) {
-                        var upgradeBase2 = (listItem.key as Datas.UpgradeBase);
-                        listItem.SetYellowDescription(upgradeBase2.name, upgradeBase2.description, upgradeBase2.GetSubDescription(SceneSingleton<WorldManager>.Instance.RebirthKeyCount(-1, 1)));
-                        listItem.SetPriceButtonLayout(upgradeBase2.name, upgradeBase2.GetLvUpPrice(-1), Datas.Player.Treasure.Gold);
+                        var data = (listItem.key as Datas.UpgradeBase);
+                        listItem.SetYellowDescription(data.name, data.description, data.GetSubDescription(SceneSingleton<WorldManager>.Instance.RebirthKeyCount(-1, 1)));
+                        listItem.SetPriceButtonLayout(data.name, data.GetLvUpPrice(-1), Datas.Player.Treasure.Gold);
                     }, delegate (ListItem listItem) {
                         SceneSingleton<BottomPanel>.Instance.ShowRebirthInfoPanel();
                     });
@@ -52,11 +52,11 @@ public class TreasureBoxList : MonoBehaviour {
     private UpgradeListItem AddUpgradeListItem (Datas.UpgradeBase upgradeBase, System.Action<ListItem> TouchedConfirmButtonEvent = null) {
         var upgradeListItem = ListItem.Instance<UpgradeListItem>(scrollContent);
         upgradeListItem.Init(upgradeBase, delegate (ListItem listItem) {
-            var upgradeBase2 = (listItem.key as Datas.UpgradeBase);
-            listItem.SetYellowDescription(upgradeBase2.name + " LV." + upgradeBase2.currentLevel, upgradeBase2.description, upgradeBase2.GetSubDescription(-1));
+            var data = (listItem.key as Datas.UpgradeBase);
+            listItem.SetYellowDescription(data.name + " LV." + data.currentLevel, data.description, data.GetSubDescription(-1));
             // The next-level bonus is a fraction shown as a percentage to one decimal, e.g. 0.125
             // shows "+ 12.5%".
-            listItem.SetPriceButtonLayout("+ " + System.Math.Round(upgradeBase2.GetNextValueBonus(1) * 100.0, 1) + "%", upgradeBase2.GetLvUpPrice(-1), Datas.Player.Treasure.Gold);
+            listItem.SetPriceButtonLayout("+ " + System.Math.Round(data.GetNextValueBonus(1) * 100.0, 1) + "%", data.GetLvUpPrice(-1), Datas.Player.Treasure.Gold);
         }, TouchedConfirmButtonEvent);
         // Keyed by upgrade name, so a duplicate name replaces the earlier entry in the map while
         // both rows stay in the list.

@@ -7,8 +7,6 @@ using System;
 /// </summary>
 public class UpgradeListItem : ListItem
 {
-	static Action<bool> afs;
-	
 	public void Init(Datas.UpgradeBase upgradeBase, Action<ListItem> UpdateItemDataEvent, Action<ListItem> TouchedConfirmButtonEvent)
 	{
 		key = upgradeBase;
@@ -109,14 +107,14 @@ public class UpgradeListItem : ListItem
 		}
 		else
 		{
-			double gold = upgradeBase.GetLvUpPrice();
+			double price = upgradeBase.GetLvUpPrice();
 			if(upgradeBase.treasureType == Datas.Player.Treasure.Gold)
 			{
-				SetConfirmButtonInteractable(gold <= SceneSingleton<Datas.DataManager>.Instance.player.gold);
+				SetConfirmButtonInteractable(price <= SceneSingleton<Datas.DataManager>.Instance.player.gold);
 			}
 			else if(upgradeBase.treasureType == Datas.Player.Treasure.TreasureKey)
 			{
-				SetConfirmButtonInteractable(gold <= SceneSingleton<Datas.DataManager>.Instance.player.treasureKey);
+				SetConfirmButtonInteractable(price <= SceneSingleton<Datas.DataManager>.Instance.player.treasureKey);
 			}
 			else if(upgradeBase.treasureType == Datas.Player.Treasure.Diamond)
 			{
@@ -126,7 +124,7 @@ public class UpgradeListItem : ListItem
 			}
 			else if(upgradeBase.treasureType == Datas.Player.Treasure.Honor)
 			{
-				SetConfirmButtonInteractable(gold <= SceneSingleton<Datas.DataManager>.Instance.player.honor);
+				SetConfirmButtonInteractable(price <= SceneSingleton<Datas.DataManager>.Instance.player.honor);
 			}
 			else if(upgradeBase.treasureType == Datas.Player.Treasure.Money)
 			{

@@ -128,10 +128,10 @@ public class WorldManager : SceneSingleton<WorldManager> {
             if(item.Value != 0)
                 CheckHonorReward(item.Value, item.Key);
         }
-        UpdateLeaaderBoardHonor();
+        UpdateLeaderBoardHonor();
     }
 
-    private void UpdateLeaaderBoardHonor()
+    private void UpdateLeaderBoardHonor()
     {
         // 구글 플레이 리더보드 업데이트
         if (Social.localUser.authenticated)
@@ -140,7 +140,7 @@ public class WorldManager : SceneSingleton<WorldManager> {
         }
     }
 
-    private void UpdateLeaaderBoardStackedFloorCount()
+    private void UpdateLeaderBoardStackedFloorCount()
     {
         // 구글 플레이 리더보드 업데이트.
         if (Social.localUser.authenticated)
@@ -301,7 +301,7 @@ public class WorldManager : SceneSingleton<WorldManager> {
         {
             CreateNewFloor();
             SceneSingleton<DataManager>.Instance.player.stackedFloorCount++;                        
-            UpdateLeaaderBoardStackedFloorCount();
+            UpdateLeaderBoardStackedFloorCount();
         }
         else if (keyName == "DevilHead" || keyName == "DevilBody")
         {
@@ -569,17 +569,17 @@ public class WorldManager : SceneSingleton<WorldManager> {
             SceneSingleton<DataManager>.Instance.player.topHonor = SceneSingleton<DataManager>.Instance.player.honor;
         }
 
-        UpdateLeaaderBoardHonor();
-        UpdateLeaaderBoardStackedFloorCount();
+        UpdateLeaderBoardHonor();
+        UpdateLeaderBoardStackedFloorCount();
 
         foreach (var item in episodes)
         {
             if ((int)SceneSingleton<DataManager>.Instance.player.honor >= item.Value && item.Value != 0)
             {
                 //명예도가 가능한 층보다 높으면서 돈이 없는 경우에는 선물로 지급.
-                UpgradeBase pet = UpgradeBase.GetUpgradeBase(item.Key);
-                if (pet.currentLevel == 0)
-                    pet.LevelUp();
+                UpgradeBase episodeUpgrade = UpgradeBase.GetUpgradeBase(item.Key);
+                if (episodeUpgrade.currentLevel == 0)
+                    episodeUpgrade.LevelUp();
             }
         }
 
@@ -726,10 +726,10 @@ public class WorldManager : SceneSingleton<WorldManager> {
             // 현재 진행중인 연구를 진행.
             foreach (var item in progressBases)
             {
-                double goalLevel = item.currentFloatLevel;
+                double floatLevel = item.currentFloatLevel;
                 
                 // 최대 레벨이 아닐 때만 연구값을 증가시킨다.
-                if (goalLevel != (long)goalLevel)
+                if (floatLevel != (long)floatLevel)
                 {
                     // 일반 연구의 경우와 수면비 연구의 경우 값이 다르게 반영되어야 한다.                    
                     double addValue = Time.fixedDeltaTime;
@@ -800,8 +800,8 @@ public class WorldManager : SceneSingleton<WorldManager> {
 
     public bool CanHeroLengend()
     {
-        int currentDeviLlevel = SceneSingleton<DataManager>.Instance.player.GetTopFloor();
-        return currentDeviLlevel > 2 && !SceneSingleton<TopPanel>.Instance.IsHeroAlertFull();
+        int topFloor = SceneSingleton<DataManager>.Instance.player.GetTopFloor();
+        return topFloor > 2 && !SceneSingleton<TopPanel>.Instance.IsHeroAlertFull();
     }
 
     void Update()        

@@ -190,7 +190,7 @@ public class ServerTests
 		World.ToTower();
 		Settle();
 		GameManager gameManager = Singleton<GameManager>.Instance;
-		MethodInfo checkResult = typeof(GameManager).GetMethod("OnFacebookPackageCheckResult", BindingFlags.Instance | BindingFlags.NonPublic);
+		MethodInfo checkResult = typeof(GameManager).GetMethod("OnHackToolPackageCheckResult", BindingFlags.Instance | BindingFlags.NonPublic);
 		checkResult.Invoke(gameManager, new object[] { new AN_PackageCheckResult("com.other.tool", true) });
 		Assert.Null(Object.FindObjectOfType<OsMsgBox>());
 		checkResult.Invoke(gameManager, new object[] { new AN_PackageCheckResult("org.sbtools.gamehack", true) });

@@ -378,38 +378,38 @@ namespace Datas
                 }
                 if (monster.buffType == BuffBase.Type.Cognation)
                 {
-                    foreach (Monster monster2 in buildMonsters)
+                    foreach (Monster otherMonster in buildMonsters)
                     {
-                        if (monster2 == monster) continue;
+                        if (otherMonster == monster) continue;
 
-                        if (monster2.monsterId == monster.monsterId)
+                        if (otherMonster.monsterId == monster.monsterId)
                         {
                             if (buildMonster == null)
                             {
-                                monster2.AddBuff(monster.buffType);
+                                otherMonster.AddBuff(monster.buffType);
                             }
                             else
                             {
-                                MonsterSprite sprite2 = (MonsterSprite)monster2.sprite;
-                                sprite2.AddBuff(monster.buffType, buildMonster);
+                                MonsterSprite otherSprite = (MonsterSprite)otherMonster.sprite;
+                                otherSprite.AddBuff(monster.buffType, buildMonster);
                             }
                         }
                     }
                 }
                 else if (monster.buffType == BuffBase.Type.MegaMorph)
                 {
-                    foreach (Monster monster2 in buildMonsters)
+                    foreach (Monster otherMonster in buildMonsters)
                     {
-                        if (monster2 == monster) continue;
+                        if (otherMonster == monster) continue;
 
                         if (buildMonster == null)
                         {
-                            monster2.AddBuff(monster.buffType);
+                            otherMonster.AddBuff(monster.buffType);
                         }
                         else
                         {
-                            MonsterSprite sprite2 = (MonsterSprite)monster2.sprite;
-                            sprite2.AddBuff(monster.buffType, buildMonster);
+                            MonsterSprite otherSprite = (MonsterSprite)otherMonster.sprite;
+                            otherSprite.AddBuff(monster.buffType, buildMonster);
                         }
                     }
                 }

@@ -138,16 +138,16 @@ namespace Datas
 
 		public void AddDesireValue(Desire desire, float value)
 		{
-			float f = desires[(int)desire] + value;
-			if (f < 0)
+			float newValue = desires[(int)desire] + value;
+			if (newValue < 0)
 			{
-				f = 0;
+				newValue = 0;
 			}
-			else if (f > 5)
+			else if (newValue > 5)
 			{
-				f = 5;
+				newValue = 5;
 			}
-			desires[(int)desire] = f;
+			desires[(int)desire] = newValue;
 		}
 
 		public bool AddMpValue(float value)
@@ -216,12 +216,12 @@ namespace Datas
 
 		public override double GetDamage(double attack)
 		{
-			double d = base.GetDamage(attack);
+			double damage = base.GetDamage(attack);
 			if (IsBuff(HeroBase.BuffType.Defence))
 			{
-				d /= 1.5f;
+				damage /= 1.5f;
 			}
-			return d;
+			return damage;
 		}
 
 		public bool IsBuff(HeroBase.BuffType buffType)
