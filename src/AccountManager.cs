@@ -145,7 +145,7 @@ public class AccountManager : Singleton<AccountManager>
 			}
 
 			// Only a clean response replaces the saved "loginData".
-			if (networkData.errorCode == 0)
+			if (networkData.errorCode == (int)NetworkData.ErrorCode.Success)
 			{
 				DataManager.SaveData("loginData", networkData);
 			}
@@ -182,7 +182,7 @@ public class AccountManager : Singleton<AccountManager>
 		PrefabSingleton<LodingPanel>.Instance.StartProcess();
 		Singleton<OsHttpManager>.Instance.Request(GameManager.GetServerUrl() + "get_game_datas.json?ver=" + account.gameDataVersion, new Dictionary<string, object>() { { "gameDataVersion", account.gameDataVersion }, { "versionName", account.versionName } }, networkData => {
 			// A failed or missing response falls back to the local "gameBaseDatas" file.
-			if (networkData == null || networkData.errorCode != 0)
+			if (networkData == null || networkData.errorCode != (int)NetworkData.ErrorCode.Success)
 			{
 				networkData = DataManager.LoadJsonFile<NetworkData>("gameBaseDatas");
 			}
@@ -212,7 +212,7 @@ public class AccountManager : Singleton<AccountManager>
 
 		PrefabSingleton<LodingPanel>.Instance.StartProcess();
 		Singleton<OsHttpManager>.Instance.Request(GameManager.GetServerUrl() + "get_reward.json", new Dictionary<string, object>() { { "accountId", account.id }, { "type", type } }, networkData => {
-			if (networkData.errorCode == 0)
+			if (networkData.errorCode == (int)NetworkData.ErrorCode.Success)
 			{
 				// The pending reward is cleared on any successful response, even one without a
 				// "rewardDiamond" key.

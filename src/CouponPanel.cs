@@ -64,7 +64,7 @@ public class CouponPanel : MonoBehaviour {
         PrefabSingleton<LodingPanel>.Instance.StartProcess();
 
         OsHttpManager.Instance.Request(GameManager.GetServerUrl() + "get_coupon.json", new Dictionary<string, object>() { { "code", inputText.text }, { "accountId", AccountManager.Instance.account.id } }, delegate (NetworkData networkData) {
-            if (networkData.errorCode == 0) {
+            if (networkData.errorCode == (int)NetworkData.ErrorCode.Success) {
                 // A success reply without a "diamond" entry shows no message and keeps the input.
                 if (networkData.items.ContainsKey("diamond")) {
                     int diamond = (int)networkData.items["diamond"];

@@ -335,7 +335,7 @@ public class HeroSprite : CreatureSprite
 
                         // Desire values top out at 5 in these checks; reaching 5 ends the use and
                         // plays Idle, which leads to IdleSeatEvent.
-                        if(hero.desires[1] >= 5)
+                        if(hero.desires[(int)Datas.Hero.Desire.Toilet] >= 5)
                         {
                             isWaitingAnimation = true;
                             animator.SetTrigger("Idle");
@@ -352,7 +352,7 @@ public class HeroSprite : CreatureSprite
 
                         animator.SetBool("EatMouth", true);
 
-                        if (hero.desires[0] >= 5)
+                        if (hero.desires[(int)Datas.Hero.Desire.Food] >= 5)
                         {
                             isWaitingAnimation = true;
                             animator.SetBool("EatMouth", false);
@@ -365,7 +365,7 @@ public class HeroSprite : CreatureSprite
                         float value = creature.targetStructure.increasePerSecond * Time.deltaTime * SceneSingleton<Datas.DataManager>.Instance.player.gameSpeed;
                         hero.AddDesireValue(Datas.Hero.Desire.Rest, value);
 
-                        if(hero.desires[2] >= 5)
+                        if(hero.desires[(int)Datas.Hero.Desire.Rest] >= 5)
                         {
                             isWaitingAnimation = true;
                             animator.SetTrigger("Idle");
@@ -377,7 +377,7 @@ public class HeroSprite : CreatureSprite
                         if(hero.targetStructure.structureId == Datas.StructureBase.SpecialId.ToiletTrap.ToString())
                         {
                             hero.AddDesireValue(Datas.Hero.Desire.Toilet, creature.targetStructure.increasePerSecond * Time.deltaTime * SceneSingleton<Datas.DataManager>.Instance.player.gameSpeed * 0.7f);
-                            if (hero.desires[1] >= 5)
+                            if (hero.desires[(int)Datas.Hero.Desire.Toilet] >= 5)
                             {
                                 isWaitingAnimation = true;
 
@@ -418,7 +418,7 @@ public class HeroSprite : CreatureSprite
                             {
                                 animator.SetBool("EatMouth", true);
 
-                                if (hero.desires[0] >= 5)
+                                if (hero.desires[(int)Datas.Hero.Desire.Food] >= 5)
                                 {
                                     isWaitingAnimation = true;
                                     animator.SetTrigger("Idle");
@@ -432,7 +432,7 @@ public class HeroSprite : CreatureSprite
                             float value = creature.targetStructure.increasePerSecond * Time.deltaTime * SceneSingleton<Datas.DataManager>.Instance.player.gameSpeed * 0.7f;
                             hero.AddDesireValue(Datas.Hero.Desire.Rest, value);
 
-                            if (hero.desires[2] >= 5)
+                            if (hero.desires[(int)Datas.Hero.Desire.Rest] >= 5)
                             {
                                 isWaitingAnimation = true;
 
@@ -549,15 +549,15 @@ public class HeroSprite : CreatureSprite
             int iconIndex = (int)Time.time % currentDesireIcons.Count;
             desireIconSpriteRenderer.sprite = currentDesireIcons[iconIndex];
 
-            if (currentDesireIcons[iconIndex] == desireIcons[0])
+            if (currentDesireIcons[iconIndex] == desireIcons[(int)Datas.Hero.Desire.Food])
             {
                 Say(Datas.Script.Type.NeedFood, null, 3f, 0.1f, 3f, false);
             }
-            else if (currentDesireIcons[iconIndex] == desireIcons[1])
+            else if (currentDesireIcons[iconIndex] == desireIcons[(int)Datas.Hero.Desire.Toilet])
             {
                 Say(Datas.Script.Type.NeedToilet, null, 3f, 0.1f, 3f, false);
             }
-            else if (currentDesireIcons[iconIndex] == desireIcons[2])
+            else if (currentDesireIcons[iconIndex] == desireIcons[(int)Datas.Hero.Desire.Rest])
             {
                 Say(Datas.Script.Type.NeedRest, null, 3f, 0.1f, 3f, false);
             }
@@ -871,21 +871,21 @@ public class HeroSprite : CreatureSprite
             }
             else if (structureSprite.structure.type == Datas.StructureBase.Type.Toilet)
             {
-                if (structureSprite.structure.GetUseDice(hero.desires[1]))
+                if (structureSprite.structure.GetUseDice(hero.desires[(int)Datas.Hero.Desire.Toilet]))
                 {
                     FollowStructure(structureSprite);
                 }
             }
             else if (structureSprite.structure.type == Datas.StructureBase.Type.Rest)
             {
-                if (structureSprite.structure.GetUseDice(hero.desires[2]))
+                if (structureSprite.structure.GetUseDice(hero.desires[(int)Datas.Hero.Desire.Rest]))
                 {
                     FollowStructure(structureSprite);
                 }
             }
             else if (structureSprite.structure.type == Datas.StructureBase.Type.Food)
             {
-                if (structureSprite.structure.GetUseDice(hero.desires[0]))
+                if (structureSprite.structure.GetUseDice(hero.desires[(int)Datas.Hero.Desire.Food]))
                 {
                     FollowStructure(structureSprite);
                 }
@@ -894,21 +894,21 @@ public class HeroSprite : CreatureSprite
             {
                 if (structureSprite.structure.structureId == Datas.StructureBase.SpecialId.ToiletTrap.ToString())
                 {
-                    if (structureSprite.structure.GetUseDice(hero.desires[1]))
+                    if (structureSprite.structure.GetUseDice(hero.desires[(int)Datas.Hero.Desire.Toilet]))
                     {
                         FollowStructure(structureSprite);
                     }
                 }
                 else if (structureSprite.structure.structureId == Datas.StructureBase.SpecialId.PoisonFood.ToString())
                 {
-                    if (structureSprite.structure.GetUseDice(hero.desires[0]))
+                    if (structureSprite.structure.GetUseDice(hero.desires[(int)Datas.Hero.Desire.Food]))
                     {
                         FollowStructure(structureSprite);
                     }
                 }
                 else if (structureSprite.structure.structureId == Datas.StructureBase.SpecialId.MiniHero.ToString())
                 {
-                    if (structureSprite.structure.GetUseDice(hero.desires[2]))
+                    if (structureSprite.structure.GetUseDice(hero.desires[(int)Datas.Hero.Desire.Rest]))
                     {
                         FollowStructure(structureSprite);
                     }

@@ -212,7 +212,7 @@ public class OsHttpManager : Singleton<OsHttpManager> {
 
                 // Only successful responses are cached, as the raw body that the cache read parses
                 // back.
-                if (networkData.errorCode == 0 && requestInfo.cachePolicy != CachePolicy.None) {
+                if (networkData.errorCode == (int)NetworkData.ErrorCode.Success && requestInfo.cachePolicy != CachePolicy.None) {
                     string cacheKey = requestInfo.url + requestInfo.json;
                     if (requestInfo.cachePolicy == CachePolicy.Permanent)
                         ObscuredPrefs.SetString(cacheKey, requestInfo.www.text);
@@ -228,8 +228,7 @@ public class OsHttpManager : Singleton<OsHttpManager> {
             }
         }
 
-        // An errorCode of 0 means success.
-        if (networkData.errorCode != 0) {
+        if (networkData.errorCode != (int)NetworkData.ErrorCode.Success) {
             SA_Singleton<AndroidGoogleAnalytics>.instance.SendEvent("NetworkError[" + networkData.errorCode + "]", requestInfo.url, "Code", networkData.errorCode, "Message", networkData.errorMessage);
 
             Debug.Log("OsHttpManager response Error: " + networkData.errorCode + " " + networkData.errorMessage);

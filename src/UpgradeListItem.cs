@@ -82,7 +82,7 @@ public class UpgradeListItem : ListItem
 			{
 				OsMsgBox.ShowOkCancel("보유한 다이아몬드가 부족합니다.\n상점으로 이동하시겠습니까?", string.Empty, (bool isOk)=>
 				{
-					if(isOk) SceneSingleton<BottomPanel>.Instance.ShowMenu(5);
+					if(isOk) SceneSingleton<BottomPanel>.Instance.ShowMenu((int)BottomPanel.MenuIndex.Store);
 				});
 			}
 		}

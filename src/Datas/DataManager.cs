@@ -116,7 +116,7 @@ namespace Datas
 
             httpMgr.Request(url, parameters, networkData =>
             {
-                if(networkData.errorCode == 0 )
+                if(networkData.errorCode == (int)NetworkData.ErrorCode.Success)
                 {
                     if(showMsg)
                     {
