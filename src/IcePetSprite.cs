@@ -115,8 +115,6 @@ public class IcePetSprite : MonsterSprite
             {
                 if (heroSprite.hero.isPlay() && heroSprite.hero.IsBuff(Datas.HeroBase.BuffType.Freeze) == false)
                 {
-                    var upgradeBase = Datas.UpgradeBase.GetUpgradeBase("IcePet", false);
-                   
                     // Zero speed stops movement and also blocks further casts and retargeting
                     // until StartWalk runs.
                     monster.moveMaxSpeed = 0f;

@@ -109,7 +109,6 @@ public class ItemList : MonoBehaviour {
 					});
 				} else if(upgradeBase.keyName == "ReputationBuff" || upgradeBase.keyName == "KeyBuff" || upgradeBase.keyName == "HonorBuff" || upgradeBase.keyName == "BuffSet") {
 					AddUpgradeListItem(upgradeBase, MenuIndex.Premium, (listItem) => {
-						Datas.UpgradeBase data = (Datas.UpgradeBase)listItem.key;
 					}, false);
 				} else if(upgradeBase.keyName == "WallRemodeling") {
 					AddUpgradeListItem(upgradeBase, MenuIndex.Normal, (listItem) => {

@@ -141,7 +141,7 @@ public class MonsterPopupUI : FollowTransformUI
     /// </summary>
     public void TouchedDestroyButtonEvent()
     {
-        var structure = StructureSprite.InstantiateSprite(new Datas.Structure(Datas.StructureBase.Type.BuildButton, monster.floor, monster.x));
+        StructureSprite.InstantiateSprite(new Datas.Structure(Datas.StructureBase.Type.BuildButton, monster.floor, monster.x));
         ((MonsterSprite)monster.sprite).SetDeactive();
         SceneSingleton<Datas.DataManager>.Instance.InitMonsterBuff(monster.floor, null);
         Hide();

@@ -50,8 +50,7 @@ public class StoreList : MonoBehaviour {
 		items [upgradeBase.keyName] = upgradeListItem;
 		upgradeListItem.Init (upgradeBase, (listItem) => {
 			UpgradeBase item = (UpgradeBase)listItem.key;
-			string valueText = item.name;
-			listItem.SetYellowDescription(valueText, item.description, item.GetSubDescription());
+			listItem.SetYellowDescription(item.name, item.description, item.GetSubDescription());
 			listItem.SetSimpleButtonLayout("무료 충전");
 		}, (listItem) => {
 			IgaworksUnityAOS.IgaworksUnityPluginAOS.Adpopcorn.openOfferwall();
@@ -99,8 +98,7 @@ public class StoreList : MonoBehaviour {
 		items [upgradeBase.keyName] = upgradeListItem;
 		upgradeListItem.Init (upgradeBase, (listItem) => {
 			UpgradeBase item = (UpgradeBase)listItem.key;
-			string valueText = item.name;
-			listItem.SetYellowDescription(valueText, item.description, item.GetSubDescription());
+			listItem.SetYellowDescription(item.name, item.description, item.GetSubDescription());
 			listItem.backHeadImage.sprite = PrefabSingleton<ResourceManager>.Instance.GetStoreSprite (item.keyName);
 			string priceText = product.Price.ToString();
 			// Won prices get the Korean suffix; other currencies show their currency code after
